@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ELBELIA.Devices.Actuators
+{
+    public interface IActuatorProvider
+    {
+        IList<IActuator> Actuators { get; }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace ELBELIA.Devices
+{
+    public class AggregateWaitHandle : IWaitHandle
+    {
+        private readonly IEnumerable<WaitHandle> _waitHandles;
+
+        public AggregateWaitHandle(IEnumerable<WaitHandle> waitHandles)
+        {
+            _waitHandles = waitHandles;
+        }
+
+        public bool WaitOne(int timeout)
+        {
+            return !_waitHandles.Any() || WaitHandle.WaitAll(_waitHandles.ToArray(), timeout);
+        }
+    }
+}

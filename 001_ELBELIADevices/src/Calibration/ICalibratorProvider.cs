@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace ELBELIA.Devices.Calibration
+{
+    public interface ICalibratorProvider
+    {
+        IList<ICalibrator> Calibrators { get; }
+        bool IsDiagnosticsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ELBELIA.Devices.Calibration
+{
+    public interface IChamberCalibrator : ICalibrator
+    {
+        bool CanRecalibrate { get; }
+
+        CalibrationState StartRecalibration(MoistureCurve baseCalibration);
+    }
+}

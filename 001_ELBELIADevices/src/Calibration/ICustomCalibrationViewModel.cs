@@ -1,0 +1,7 @@
+namespace ELBELIA.Devices.Calibration
+{
+    public interface ICustomCalibrationViewModel
+    {
+        bool CanExecuteTransition();
+    }
+}

@@ -1,0 +1,19 @@
+namespace ELBELIA.Devices.Commands
+{
+    public enum CommandExecutionResult
+    {
+        Success,
+        Pending,
+        Error
+    }
+
+    public enum CommandHandlerWaitResult
+    {
+        Abort,
+        NoSignal,
+        Retry,
+        Success,
+        CompletedWithErrors
+    }
+
+}

@@ -1,0 +1,8 @@
+namespace ELBELIA.Devices.DeviceProperties
+{
+    public enum DevicePropertySyncMode
+    {
+        OneWay,
+        TwoWay
+    }
+}

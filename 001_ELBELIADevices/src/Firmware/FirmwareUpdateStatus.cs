@@ -1,0 +1,12 @@
+namespace ELBELIA.Devices.Firmware
+{
+    public enum FirmwareUpdateStatus
+    {
+        Pending,
+        Connecting,
+        Updating,
+        Finished,
+        Error,
+        Resetting
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace ELBELIA.Devices.Firmware
+{
+    public interface IFirmwareInstallable
+    {
+        IList<IFirmwareInstaller> FirmwareInstallers { get; }
+        void AddFirmwareSearchPath(String path);
+    }
+}

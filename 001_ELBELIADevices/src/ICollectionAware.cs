@@ -1,0 +1,9 @@
+namespace ELBELIA.Devices
+{
+    public interface ICollectionAware
+    {
+        DataPosition DataPosition { get; set; }
+        IdentifierConfiguration Identifiers { get; set; }
+        void SetupForCollect();
+    }
+}

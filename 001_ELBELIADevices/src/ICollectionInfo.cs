@@ -1,0 +1,8 @@
+namespace ELBELIA.Devices
+{
+    public interface ICollectionInfo
+    {
+        string CollectionVerbage { get; }
+        string CollectionImagePath { get; }
+    }
+}

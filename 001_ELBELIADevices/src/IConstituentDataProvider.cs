@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using ELBELIA.Devices.DeviceProperties;
+
+namespace ELBELIA.Devices
+{
+    public interface IConstituentDataProvider
+    {
+        IReadOnlyList<DeviceProperty> ConstituentDataSourceProperties { get; }
+    }
+}

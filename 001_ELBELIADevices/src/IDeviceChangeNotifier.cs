@@ -1,0 +1,9 @@
+using System;
+
+namespace ELBELIA.Devices
+{
+    public interface IDeviceChangeNotifier
+    {
+        event EventHandler<DeviceChangedEventArgs> DeviceChanged;
+    }
+}

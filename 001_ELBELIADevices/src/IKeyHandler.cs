@@ -1,0 +1,9 @@
+using System.Windows.Input;
+
+namespace ELBELIA.Devices
+{
+    public interface IKeyHandler
+    {
+        void HandleKeyPress(Key key, ModifierKeys modifierKeys);
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace ELBELIA.Devices
+{
+    public interface IManagedDeviceChangeNotifier : IDeviceChangeNotifier, IDisposable
+    {
+        void Start();
+        void Stop();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ELBELIA.Devices
+{
+    public interface IWaitHandle
+    {
+        bool WaitOne(int timeout);
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace ELBELIA.Devices.Scio.Api
+{
+    public class ExportScanResponse
+    {
+        [JsonProperty("zip_path")]
+        public string ZipPath { get; set; }
+    }
+}

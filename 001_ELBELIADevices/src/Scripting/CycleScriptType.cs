@@ -1,0 +1,9 @@
+namespace ELBELIA.Devices.Scripting
+{
+    public enum CycleScriptType
+    {
+        Plot,
+        Strip,
+        Flush
+    }
+}

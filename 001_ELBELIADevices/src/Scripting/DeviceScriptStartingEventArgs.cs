@@ -1,0 +1,30 @@
+namespace ELBELIA.Devices.Scripting
+{
+    /// <summary>
+    /// Defines events arguments for when a device script starts.
+    /// </summary>
+    public class DeviceScriptStartingEventArgs : ScriptStartingEventArgs
+    {
+        #region Constructors (1) 
+
+        /// <summary>
+        /// Creates an instance of the device start event arguments.
+        /// </summary>
+        /// <param name="cycleScriptType">Script type.</param>
+        public DeviceScriptStartingEventArgs(DeviceScriptType cycleScriptType)
+        {
+            DeviceScriptType = cycleScriptType;
+        }
+
+        #endregion Constructors 
+
+        #region Public Properties (1) 
+
+        /// <summary>
+        /// Script type being starting.
+        /// </summary>
+        public DeviceScriptType DeviceScriptType { get; private set; }
+
+        #endregion Public Properties 
+    }
+}

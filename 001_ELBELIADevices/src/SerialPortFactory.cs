@@ -1,0 +1,10 @@
+namespace ELBELIA.Devices
+{
+    class SerialPortFactory : ISerialPortFactory
+    {
+        public ISerialPort Create()
+        {
+            return new SerialPortWrapper();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace JS_SCiO_Troubleshooter.Converters
+{
+    internal class InverseNullToVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType,
+          object parameter, CultureInfo culture)
+        {
+            if (value == null)
+                return System.Windows.Visibility.Visible;
+            else
+                return System.Windows.Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType,
+          object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

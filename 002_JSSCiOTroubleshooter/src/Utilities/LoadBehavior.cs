@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace JS_SCiO_Troubleshooter.Utilities
+{
+    public static class LoadBehavior
+    {
+        public static readonly DependencyProperty OnLoadedProperty = DependencyProperty.RegisterAttached("OnLoadedCommand", typeof(ICommand), typeof(LoadBehavior), new PropertyMetadata(OnLoadedCommandPropertyChangedCallback));
+
+        public static ICommand GetOnLoadedCommand(FrameworkElement element) => (ICommand)element.GetValue(OnLoadedProperty);
+
+        public static void SetOnLoadedCommand(this FrameworkElement element, ICommand command) => element.SetValue(OnLoadedProperty, command);
+
+        private static void OnLoadedCommandPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArguments)
+        {
+            if (dependencyObject is not FrameworkElement frameworkElement)
+            {
+                return;
+            }
+
+            var command = GetOnLoadedCommand(frameworkElement);
+
+            frameworkElement.Loaded += (_, _) => command?.Execute(null);
+
+            // InitializeComponent() has already been called
+            if (frameworkElement.IsLoaded)
+            {
+                command?.Execute(null);
+            }
+        }
+    }
+}
