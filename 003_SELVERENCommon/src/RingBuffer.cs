@@ -130,6 +130,8 @@ namespace SELVEREN.Common
                             // We cannot overwrite more data then we currently have
                             if (overflow > Count)
                             {
+                                data = data[(remainingCount - Capacity)..];
+                                remainingCount = Capacity;
                                 overflow = Count;
                             }
 

@@ -170,8 +170,8 @@ namespace SELVEREN.Common.Csv
             // The first non-blank line is the header. It is split with the same regex but, unlike
             // data rows, its fields keep their enclosing quotes and doubled quotes.
             rowsRead++;
-            // split up the dataRow and create the header from it
-            var headers = _splitterRegex.Split(dataRow).ToList();
+            // split up the dataRow and create the header from it; GetLineCount's rewind makes a byte order mark read as \uFEFF
+            var headers = _splitterRegex.Split(dataRow.TrimStart('\uFEFF')).ToList();
             NotifyProgressChanged(rowsRead, totalRows);
 
             // create the csv payload
@@ -261,6 +261,9 @@ namespace SELVEREN.Common.Csv
                     // Rows are added without comparing their field count with the header, so a row
                     // may hold more or fewer cells than Header.
                     csvPayload.AddData(data);
+                    overFlowData.Length = 0;
+                    overflowRowNumber.Clear();
+                    reachedAllTerminate = false;
                     NotifyProgressChanged(rowsRead, totalRows);
                 }
                 else if (!reachedAllTerminate)

@@ -331,7 +331,7 @@ namespace SELVEREN.Common.Units
             {
                 // Milliseconds × 1000, so 2.5 ms becomes 2500 µs.
                 return _microseconds
-                       ?? (_microseconds = Register(() => Microseconds, Properties.Resource.ExtensionMethods_ToShortString_uV, Properties.Resource.ExtensionMethods_ToLongString_microseconds,
+                       ?? (_microseconds = Register(() => Microseconds, Properties.Resource.ExtensionMethods_ToShortString_µs, Properties.Resource.ExtensionMethods_ToLongString_microseconds,
                                   UnitConverter.New(() => Milliseconds, () => Microseconds, ConvertFromMillisecondsToMicroseconds)));
             }
         }
@@ -366,7 +366,7 @@ namespace SELVEREN.Common.Units
             {
                 // Volts × 1,000,000 and millivolts × 1000. For example, 0.5 mV becomes 500 µV.
                 return _microvolts
-                       ?? (_microvolts = Register(() => Microvolts, Properties.Resource.ExtensionMethods_ToShortString_mV, Properties.Resource.ExtensionMethods_ToLongString_microvolts,
+                       ?? (_microvolts = Register(() => Microvolts, Properties.Resource.ExtensionMethods_ToShortString_uV, Properties.Resource.ExtensionMethods_ToLongString_microvolts,
                                   UnitConverter.New(() => Volts, () => Microvolts, ConvertFromVoltsToMicrovolts),
                                   UnitConverter.New(() => Millivolts, () => Microvolts, ConvertFromMillivoltsToMicrovolts)));
             }
