@@ -71,5 +71,13 @@ namespace ELBELIA.Devices
             ResourceType = typeof(Resource),
             Description = "GrainModelPickList_GetDisplayValue_Rice")]
         Rice = 7,
+
+        /// <summary>
+        /// Model is SCiO
+        /// </summary>
+        [Display(
+            ResourceType = typeof(Resource),
+            Description = "GrainModelPickList_GetDisplayValue_Scio")]
+        Scio = 8,
     }
 }
