@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using ELBELIA.JS.Common.Core;
 
 namespace ELBELIA.Devices
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using ELBELIA.Devices.Properties;
-using SELVEREN.Common.Extensions;
 using SELVEREN.Common.Serialization;
 
 namespace ELBELIA.Devices

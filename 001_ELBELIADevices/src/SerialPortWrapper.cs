@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Management;
 using System.Text.RegularExpressions;
-using ELBELIA.JS.Common.Core;
 
 namespace ELBELIA.Devices
 {

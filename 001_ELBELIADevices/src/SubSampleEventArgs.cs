@@ -1,4 +1,3 @@
-using ELBELIA.JS.Common.Core;
 
 namespace ELBELIA.Devices
 {

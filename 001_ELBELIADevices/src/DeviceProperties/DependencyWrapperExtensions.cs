@@ -1,5 +1,4 @@
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Utilities;
 
 namespace ELBELIA.Devices.DeviceProperties
 {

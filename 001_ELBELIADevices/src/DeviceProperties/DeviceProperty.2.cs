@@ -7,7 +7,6 @@ namespace ELBELIA.Devices.DeviceProperties
     using System.Threading.Tasks;
 
     using ELBELIA.Devices.Commands;
-    using ELBELIA.Devices.Modules;
 
     using SELVEREN.Common.Units;
 

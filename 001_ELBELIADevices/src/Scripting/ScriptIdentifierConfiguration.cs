@@ -1,4 +1,3 @@
-using ELBELIA.Devices.Identification;
 
 namespace ELBELIA.Devices.Scripting
 {
