@@ -1,7 +1,16 @@
 namespace ELBELIA.Devices.DeviceProperties
 {
+    using System;
+
     public class DeviceProperty<T> : DeviceProperty
     {
+        public DeviceProperty(string name, string displayName, string description, bool advanced, Func<IDeviceCommandResult> queryFunc,
+            DevicePropertyValueValidator validator, IDevicePropertyValueFormatter formatter, DevicePropertyUnits units, T defaultValue = default(T))
+            : base(name, displayName, description, queryFunc, validator, formatter, units, defaultValue)
+        {
+            Advanced = advanced;
+        }
+
         /// <summary>
         ///     Gets the value.
         /// </summary>

@@ -9,6 +9,15 @@ namespace ELBELIA.Devices.DeviceProperties
     /// some preconditions are met
 	public class DeviceSetting<T> : DeviceProperty<T>, IDevicePropertySetting
 	{
+		public DeviceSetting(string name, string displayName, string description, DevicePropertyGrouping propertyGroup,
+			Func<IDeviceCommandResult> queryFunc, Func<IDeviceCommandResult> storeFunc, bool advanced,
+			DevicePropertyValueValidator validator, IDevicePropertyValueFormatter formatter, DevicePropertyUnits units, T defaultValue)
+			: base(name, displayName, description, advanced, queryFunc, validator ?? new DefaultPropertyValueValidator(typeof(T)), formatter, units, defaultValue)
+		{
+			PropertyGroup = propertyGroup;
+			StoreFunc = storeFunc;
+		}
+
         protected Func<IDeviceCommandResult> StoreFunc { get; private set; }
 
 		protected internal DeviceSetting<T> SetStoreFunction(Func<IDeviceCommandResult> storeFunc)
