@@ -154,7 +154,7 @@ namespace ELBELIA.Devices
             else
             {
                 WaitHandle.WaitAll((from actuator in Actuators 
-                                    select actuator.Open()).ToList().Select(cmd => cmd.CommandWaitHandle).ToArray(), TimeSpan.FromSeconds(5));
+                                    select actuator.Open(null)).ToList().Select(cmd => cmd.CommandWaitHandle).ToArray(), TimeSpan.FromSeconds(5));
             }
             IsGleanModeActive = true;
             RaiseGleanStart();
@@ -196,7 +196,7 @@ namespace ELBELIA.Devices
             {
 
                 WaitHandle.WaitAll((from actuator in Actuators
-                                    select actuator.Close()).ToList().Select(cmd => cmd.CommandWaitHandle).ToArray(), TimeSpan.FromSeconds(5));
+                                    select actuator.Close(null)).ToList().Select(cmd => cmd.CommandWaitHandle).ToArray(), TimeSpan.FromSeconds(5));
             }
             IsGleanModeActive = false;
             RaiseGleanStopped();

@@ -11,20 +11,20 @@ namespace ELBELIA.Devices.DeviceProperties
         [NotNull]
         public static DeviceProperty get_test_weight_property()
         {
-            return new DeviceProperty("TestWeight", Resource.TestWeight, validator: GrainGageDataUnits.TestWeightDataSourceValidator,
-                formatter: GrainGageDataUnits.TestWeightDataSourceFormatter, units: GrainGageDataUnits.TestWeightDataSourceUnits);
+            return new DeviceProperty("TestWeight", Resource.TestWeight, null, validator: GrainGageDataUnits.TestWeightDataSourceValidator,
+                formatter: GrainGageDataUnits.TestWeightDataSourceFormatter, devicePropertyUnits: GrainGageDataUnits.TestWeightDataSourceUnits);
         }
         [NotNull]
         public static DeviceProperty get_moisture_property()
         {
-            return new DeviceProperty("Moisture", Resource.Moisture, validator: GrainGageDataUnits.MoistureDataSourceValidator,
-                formatter: GrainGageDataUnits.MoistureDataSourceFormatter, units: GrainGageDataUnits.MoistureDataSourceUnits);
+            return new DeviceProperty("Moisture", Resource.Moisture, null, validator: GrainGageDataUnits.MoistureDataSourceValidator,
+                formatter: GrainGageDataUnits.MoistureDataSourceFormatter, devicePropertyUnits: GrainGageDataUnits.MoistureDataSourceUnits);
         }
         [NotNull]
         public static DeviceProperty get_weight_property()
         {
-            return new DeviceProperty("Weight", Resource.Weight, validator: GrainGageDataUnits.WeightDataSourceValidator,
-                formatter: GrainGageDataUnits.WeightDataSourceFormatter, units: GrainGageDataUnits.WeightDataSourceUnits);
+            return new DeviceProperty("Weight", Resource.Weight, null, validator: GrainGageDataUnits.WeightDataSourceValidator,
+                formatter: GrainGageDataUnits.WeightDataSourceFormatter, devicePropertyUnits: GrainGageDataUnits.WeightDataSourceUnits);
         }
     }
 }

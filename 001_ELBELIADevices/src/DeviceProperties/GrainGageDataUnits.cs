@@ -14,7 +14,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _moistureBackupLogFormatter ?? (_moistureBackupLogFormatter = new DecimalValueFormatter(maxWholeCharacters: 3, maxFractionalCharacters: 3) { ShowTrailingZeroes = true });
+                return _moistureBackupLogFormatter ?? (_moistureBackupLogFormatter = new DecimalValueFormatter(significantFigures: 3, precision: 3) { ShowTrailingZeroes = true });
             }
         }
         private static IDevicePropertyValueFormatter _weightBackupLogFormatter;
@@ -25,7 +25,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _weightBackupLogFormatter ?? (_weightBackupLogFormatter = new DecimalValueFormatter(maxWholeCharacters: 4, maxFractionalCharacters: 4) { ShowTrailingZeroes = true });
+                return _weightBackupLogFormatter ?? (_weightBackupLogFormatter = new DecimalValueFormatter(significantFigures: 4, precision: 4) { ShowTrailingZeroes = true });
             }
         }
         private static IDevicePropertyValueFormatter _testWeightBackupLogFormatter;
@@ -36,7 +36,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _testWeightBackupLogFormatter ?? (_testWeightBackupLogFormatter = new DecimalValueFormatter(maxWholeCharacters: 3, maxFractionalCharacters: 3) { ShowTrailingZeroes = true });
+                return _testWeightBackupLogFormatter ?? (_testWeightBackupLogFormatter = new DecimalValueFormatter(significantFigures: 3, precision: 3) { ShowTrailingZeroes = true });
             }
         }
         #endregion
@@ -50,7 +50,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _moistureFormatter ?? (_moistureFormatter = new DecimalValueFormatter(maxWholeCharacters: 3, maxFractionalCharacters: 2) { UseSignificantFigures = true, ShowTrailingZeroes = true });
+                return _moistureFormatter ?? (_moistureFormatter = new DecimalValueFormatter(significantFigures: 3, precision: 2) { UseSignificantFigures = true, ShowTrailingZeroes = true });
             }
         }
         private static IDevicePropertyValueFormatter _weightFormatter;
@@ -61,7 +61,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _weightFormatter ?? (_weightFormatter = new DecimalValueFormatter(metricMaxWholeCharacters: 4, metricMaxFractionalCharacters: 3, imperialMaxWholeCharacters: 4, imperialMaxFractionalCharacters: 2) { UseSignificantFigures = true, ShowTrailingZeroes = true, ImperialPrecisionThreshold = 10, MetricPrecisionThreshold = 1 });
+                return _weightFormatter ?? (_weightFormatter = new DecimalValueFormatter(metricSignificantFigures: 4, metricPrecision: 3, standardSignificantFigures: 4, standardPrecision: 2) { UseSignificantFigures = true, ShowTrailingZeroes = true, ImperialPrecisionThreshold = 10, MetricPrecisionThreshold = 1 });
             }
         }
         private static DecimalValueFormatter _testWeightFormatter;
@@ -72,7 +72,7 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             get
             {
-                return _testWeightFormatter ?? (_testWeightFormatter = new DecimalValueFormatter(metricMaxWholeCharacters: 3, metricMaxFractionalCharacters: 2, imperialMaxWholeCharacters: 3, imperialMaxFractionalCharacters: 1) { UseSignificantFigures = true, ShowTrailingZeroes = true });
+                return _testWeightFormatter ?? (_testWeightFormatter = new DecimalValueFormatter(metricSignificantFigures: 3, metricPrecision: 2, standardSignificantFigures: 3, standardPrecision: 1) { UseSignificantFigures = true, ShowTrailingZeroes = true });
             }
         }
         #endregion
