@@ -37,7 +37,7 @@ namespace ELBELIA.Devices
 
         public CanOpenFrame(byte[] rawPacket, byte sender, byte receiver) : base(rawPacket)
         {
-            Id = EndianAwareBitConverter.ToUInt16(EscapedPacket, 2, Endianness.LittleEndian) >> 3;
+            Id = EndianAwareBitConverter.ToUInt16(EscapedPacket, 2, Endianness.Little) >> 3;
             var extendedFrameFormat = rawPacket[6];
             IsRemoteTransmissionRequest = (extendedFrameFormat & 0x40) != 0;
 
@@ -159,7 +159,7 @@ namespace ELBELIA.Devices
                     throw new InvalidOperationException("Invalid CANOpen packet type");
             }
 
-            var escapedIdentifier = EndianAwareBitConverter.GetBytes((short)((ushort)frameId << 3), Endianness.LittleEndian);
+            var escapedIdentifier = EndianAwareBitConverter.GetBytes((short)((ushort)frameId << 3), Endianness.Little);
             var bytes = new List<byte> { 0x1e, 0, 0 };
             bytes.AddRange(EscapeData(escapedIdentifier));
 
@@ -175,7 +175,7 @@ namespace ELBELIA.Devices
             if (CanOpen.IsSdoPacketType(data.PacketType))
             {
                 bytes.AddRange(EscapeDataByte((byte)data.CommandSpecifier));
-                foreach (var @byte in EndianAwareBitConverter.GetBytes(data.Index, Endianness.BigEndian))
+                foreach (var @byte in EndianAwareBitConverter.GetBytes(data.Index, Endianness.Big))
                 {
                     bytes.AddRange(EscapeDataByte(@byte));
                 }
@@ -213,7 +213,7 @@ namespace ELBELIA.Devices
             if (PacketType == PacketType.SdoRequest || PacketType == PacketType.SdoResponse)
             {
                 var canData = new CanData((CanOpenSdoCommandSpecifiers)Data[0],
-                    EndianAwareBitConverter.ToInt16(Data, 1, Endianness.BigEndian), Data[3], Sender, Receiver,
+                    EndianAwareBitConverter.ToInt16(Data, 1, Endianness.Big), Data[3], Sender, Receiver,
                     Data.SubArray(4, Data.Length - 4), PacketType);
                 canData.Timestamp = DateTime.Now.Subtract(Elapsed);
                 return canData;

@@ -241,7 +241,7 @@ namespace ELBELIA.Devices
             {
                 _canPort.RaiseCanDataReceived(new CanDataReceivedEventArgs(canData));
                 var dataPayloadLength = EndianAwareBitConverter.GetBytes((ushort)(canData.Data.Length + 2),
-                    Endianness.LittleEndian);
+                    Endianness.Little);
                 var frame = IsoCanFrame.Create(0xEC, _moduleAddress,
                     new byte[]
                     {
@@ -326,7 +326,7 @@ namespace ELBELIA.Devices
                 _logger.Debug("Sending multi-packet clear to send");
                 // Most significant byte is PGN, second byte is total message size (in LittleEndian), number of packets.
                 _packetsToReceive = canFrame.Data[3];
-                _bytesToReceive = EndianAwareBitConverter.ToUInt16(canFrame.Data, 1, Endianness.LittleEndian);
+                _bytesToReceive = EndianAwareBitConverter.ToUInt16(canFrame.Data, 1, Endianness.Little);
                 clearToSendFrame = IsoCanFrame.Create(0xEC, _moduleAddress, new byte[]
                     {
                         0x11, (byte) _packetsToReceive, 0x01,

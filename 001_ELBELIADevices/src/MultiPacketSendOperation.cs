@@ -97,7 +97,7 @@ namespace ELBELIA.Devices
 
         private CanFrame GetRequestToSend()
         {
-            var b = EndianAwareBitConverter.GetBytes((ushort) _totalLength, Endianness.LittleEndian);
+            var b = EndianAwareBitConverter.GetBytes((ushort) _totalLength, Endianness.Little);
             return IsoCanFrame.Create(0xEC, _receiver, new byte[] { 16, b[0], b[1], (byte)_totalToSend, 255, 254, 239});
         }
 

@@ -40,7 +40,7 @@ namespace ELBELIA.Devices.Scripting
                     if (completedArgs.ScriptStatus == DeviceScriptStatus.Aborted)
                         throw new DeviceScriptException(Resource.TheScriptAbortedBeforeCompletion);
 
-                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Exception) throw completedArgs.Exception;
+                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Failed) throw completedArgs.Exception;
 
                     throw new DeviceScriptException(Resource.AnUnknownErrorOccurredWhileRunningTheScript);
                 }
@@ -82,7 +82,7 @@ namespace ELBELIA.Devices.Scripting
                     if (completedArgs.ScriptStatus == DeviceScriptStatus.Aborted)
                         throw new DeviceScriptException(Resource.TheScriptAbortedBeforeCompletion);
 
-                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Exception) throw completedArgs.Exception;
+                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Failed) throw completedArgs.Exception;
 
                     throw new DeviceScriptException(Resource.AnUnknownErrorOccurredWhileRunningTheScript);
                 }
@@ -126,7 +126,7 @@ namespace ELBELIA.Devices.Scripting
                     if (completedArgs.ScriptStatus == DeviceScriptStatus.Aborted)
                         throw new DeviceScriptException(Resource.TheScriptAbortedBeforeCompletion);
 
-                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Exception) throw completedArgs.Exception;
+                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Failed) throw completedArgs.Exception;
 
                     throw new DeviceScriptException(Resource.AnUnknownErrorOccurredWhileRunningTheScript);
                 }
@@ -181,7 +181,7 @@ namespace ELBELIA.Devices.Scripting
                     if (completedArgs.ScriptStatus == DeviceScriptStatus.Aborted)
                         throw new DeviceScriptException(Resource.TheScriptAbortedBeforeCompletion);
 
-                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Exception) throw completedArgs.Exception;
+                    if (completedArgs.ScriptStatus == DeviceScriptStatus.Failed) throw completedArgs.Exception;
 
                     throw new DeviceScriptException(Resource.AnUnknownErrorOccurredWhileRunningTheScript);
                 }
