@@ -84,6 +84,21 @@ namespace ELBELIA.Devices
                                                                                            testWeightArgs.DependencyValues);
         }
 
+        public void SetWeightData(double weight, int observer, int cycle, Dictionary<string, object> dependencies)
+        {
+            GetGrainMeasurementAggregator(observer, cycle).SetWeightData(weight, observer, Math.Max(_currentSubSample, 1), dependencies);
+        }
+
+        public void SetMoistureData(double moisture, int observer, int cycle, Dictionary<string, object> dependencies)
+        {
+            GetGrainMeasurementAggregator(observer, cycle).SetMoistureData(moisture, observer, Math.Max(_currentSubSample, 1), dependencies);
+        }
+
+        public void SetTestWeightData(double testWeight, int observer, int cycle, Dictionary<string, object> dependencies)
+        {
+            GetGrainMeasurementAggregator(observer, cycle).SetTestWeightData(testWeight, observer, Math.Max(_currentSubSample, 1), dependencies);
+        }
+
         public GrainGagePlotValue GetAverageMoisture(int observer, int flushCount)
         {
             return GetDataAverage(aggregator => aggregator.GetAverageMoisture, observer, flushCount);
