@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.Calibration
     /// <summary>
     /// Represents a single state in a calibration.
     /// </summary>
-    public interface ICalibrationState
+    public interface ICalibrationState : INotifyPropertyChanged
     {
         /// <summary>
         /// Gets the data properties to display to the user.
