@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using IronPython.Runtime.Exceptions.PythonExceptions;
+using static IronPython.Runtime.Exceptions.PythonExceptions;
 
 namespace ELBELIA.Devices.Calibration
 {
@@ -23,7 +23,7 @@ namespace ELBELIA.Devices.Calibration
             Microsoft.Scripting.Runtime.DynamicStackFrame[] frames = IronPython.Runtime.Operations.PythonOps.GetDynamicStackFrames(Exception);
             StringBuilder sb = new StringBuilder();
             sb.AppendLine(errorMessage);
-            sb.AppendLine(exception.message.ToString());
+            sb.AppendLine(exception.ToString());
             foreach (var df in frames)
             {
                 sb.AppendFormat("{0}:{1} {2}", df.GetFileName(), df.GetFileLineNumber(), df.GetMethodName());
