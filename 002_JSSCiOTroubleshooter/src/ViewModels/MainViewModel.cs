@@ -452,13 +452,13 @@ namespace JS_SCiO_Troubleshooter.ViewModels
                 if (_canPort.IsOpen)
                 {
                     var request = new CanData(
-                        CanOpenSdoCommandSpecifiers.ClientInitiateDomainUploadRequest,
+                        CanOpenSdoCommandSpecifiers.ReadRequest,
                         0x2010,
                         0,
                         0,
                         50,
                         null,
-                        PacketType.DspData);
+                        PacketType.SdoRequest);
 
                     var tcs = new TaskCompletionSource<bool>();
                     var cts = new CancellationTokenSource();
@@ -471,7 +471,7 @@ namespace JS_SCiO_Troubleshooter.ViewModels
                         }
                         else
                         {
-                            if (eventArguments.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ServerInitiateDomainUploadResponse
+                            if (eventArguments.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse
                                 && eventArguments.Data.Index == 0x2010)
                             {
                                 tcs.TrySetResult(eventArguments.Data.Data[0] == 2);
