@@ -11,7 +11,7 @@ namespace ELBELIA.Devices.Scripting
 {
     public class PythonEngineWrapper
     {
-        private const string PythonLibDir = @"Python\Lib";
+        private static readonly string PythonLibDir = Path.Combine("Python", "Lib");
         private readonly List<string> _modulePaths; 
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace ELBELIA.Devices.Scripting
             var assembly = Assembly.GetExecutingAssembly();
             if (assembly == null) throw new ArgumentNullException("assembly");
 
-            var path = Path.GetDirectoryName(assembly.CodeBase);
+            var path = Path.GetDirectoryName(assembly.Location);
             if (!string.IsNullOrEmpty(path))
             {
                 var dir = new Uri(path);

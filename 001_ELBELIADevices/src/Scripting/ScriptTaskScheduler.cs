@@ -124,15 +124,14 @@ namespace ELBELIA.Devices.Scripting
                         this._cancellationTokenSource.Cancel();
                         }
                     }
-                if (this._thread != null)
+                if (this._thread != null && this._thread != Thread.CurrentThread)
                     {
-                    // wait for the task thread to exit
+                    // wait for the task thread to exit (called from a task on it, it exits once that task returns)
                     bool exited = this._thread.Join(400);
 
                     if (!exited)
                         {
-                        // something bad is happening in the thread
-                        this._thread.Abort(new KeyboardInterruptException(string.Empty));
+                        // something bad is happening in the thread; .NET cannot abort it, so give it longer
                         this._thread.Join(2000);
                         }
                     }
@@ -269,7 +268,10 @@ namespace ELBELIA.Devices.Scripting
 
             try
                 {
-                this._thread.SetApartmentState(ApartmentState.MTA);
+                if (OperatingSystem.IsWindows())
+                    {
+                    this._thread.SetApartmentState(ApartmentState.MTA);
+                    }
                 this._thread.Start();
                 }
             catch (ThreadStartException x)
