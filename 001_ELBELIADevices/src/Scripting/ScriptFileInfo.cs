@@ -33,7 +33,7 @@ namespace ELBELIA.Devices.Scripting
 
         public string GetGgTypeFromPath(string fullPath)
         {
-            var segments = fullPath.Split('\\');
+            var segments = fullPath.Split('\\', '/');
             return segments[segments.Length - 3];
         }
     }

@@ -180,7 +180,7 @@ namespace ELBELIA.Devices.Scripting
             if (validationResult == ScriptValidationResult.InvalidContent)
             {
 
-                var archiveFolder = Path.Combine(scriptsPath, string.Format(CultureInfo.InvariantCulture, @"Old\{0}", DateTime.Now.ToString("yyyy-MM-dd-HH-mm", CultureInfo.InvariantCulture)));
+                var archiveFolder = Path.Combine(scriptsPath, "Old", DateTime.Now.ToString("yyyy-MM-dd-HH-mm", CultureInfo.InvariantCulture));
                 if (!Directory.Exists(archiveFolder))
                 {
                     Directory.CreateDirectory(archiveFolder);
@@ -193,7 +193,7 @@ namespace ELBELIA.Devices.Scripting
             }
             if (validationResult == ScriptValidationResult.MissingRequiredContent)
             {
-                var archiveFolder = Path.Combine(scriptsPath, string.Format(CultureInfo.InvariantCulture, @"archived\{0}", DateTime.Now.ToString("yyyy-MM-dd-HH-mm", CultureInfo.InvariantCulture)));
+                var archiveFolder = Path.Combine(scriptsPath, "archived", DateTime.Now.ToString("yyyy-MM-dd-HH-mm", CultureInfo.InvariantCulture));
                 if (!Directory.Exists(archiveFolder))
                 {
                     Directory.CreateDirectory(archiveFolder);
