@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
@@ -8,8 +11,7 @@ using Xunit;
 namespace Tests.Scio
 {
     // ScioApiClient always talks to ScioApiClient.DefaultBaseUri (no constructor takes another address), where the
-    // stand-in listens. Its licence-expired branch (error_type "LicenseExpired") is not tested: the stand-in holds no
-    // licence logic and the client cannot be pointed at another listener.
+    // stand-in listens. The stand-in holds no licence logic: the licence-expired answer comes from a listener in the test.
     [Collection("Stand-ins")]
     public class ScioApiClientTests
     {
@@ -83,6 +85,26 @@ namespace Tests.Scio
             var error = await Assert.ThrowsAsync<ScioDeviceException>(() => _client.SetCrop("rye"));
             Assert.Equal("Scio Scan Request failed. Service Not Ready.", error.Message);
             Assert.Equal("wheat", (await _client.GetCrop()).CropName);
+        }
+
+        [Fact]
+        public async Task LicenseExpiredAnswerBecomesLicenseExpiredException()
+        {
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(ScioApiClient.DefaultBaseUri.ToString());
+            listener.Start();
+            var answer = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                var body = Encoding.UTF8.GetBytes("{\"error_type\":\"LicenseExpired\",\"http_status\":403,\"message\":\"expired\",\"expiration_date\":\"2026-01-31T00:00:00\"}");
+                context.Response.StatusCode = 403;
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            });
+
+            var error = await Assert.ThrowsAsync<ScioLicenseExpiredException>(() => _client.Scan("1-1-1-1", new[] { "range" }, null, null, "gg-id"));
+            Assert.Equal(new DateTime(2026, 1, 31), error.ExpirationDate);
+            await answer;
         }
     }
 }
