@@ -93,7 +93,7 @@ namespace ELBELIA.Devices.DeviceProperties
 
             try
             {
-                return Convert.ChangeType(value, typeof(T));
+                return Enum.ToObject(typeof(T), value);
             }
             catch (Exception)
             {
