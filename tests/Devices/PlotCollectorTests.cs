@@ -127,7 +127,7 @@ namespace Tests.Devices
             public override ICanPort CanPort => null;
         }
 
-        [Fact(Skip = "needs C3 and C4: device scripts do not run on Linux yet")]
+        [Fact]
         public void StripOfCyclesIsCollectedAsOnePlot()
         {
             using var harvester = new Harvester();
@@ -155,7 +155,7 @@ namespace Tests.Devices
             Assert.False(harvester.CollectionEnabled);
         }
 
-        [Fact(Skip = "needs C3 and C4: device scripts do not run on Linux yet")]
+        [Fact]
         public void GrainGagePassesCycleAndPlotDataToItsAttachments()
         {
             using var gage = new Gage();
