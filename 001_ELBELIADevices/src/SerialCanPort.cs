@@ -250,7 +250,7 @@ namespace ELBELIA.Devices
 
         ConnectedPortName = SerialPort.PortName;
       }
-      _powerStateTimer = new Timer(WhenPowerStateTimerTicks, null, TimeSpan.FromMinutes(0), TimeSpan.FromMinutes(3));
+      if (OperatingSystem.IsWindows()) _powerStateTimer = new Timer(WhenPowerStateTimerTicks, null, TimeSpan.FromMinutes(0), TimeSpan.FromMinutes(3));
       if (_rawPackets != null || _cancellationTokenSource != null || _parsingThread != null)
       {
         Logger.Error("Serial port was previously opened and may not have been properly disposed.");
@@ -435,7 +435,7 @@ namespace ELBELIA.Devices
       {
         _powerStateTimer.Dispose();
       }
-      KernalNativeMethods.SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS);
+      if (OperatingSystem.IsWindows()) KernalNativeMethods.SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS);
       var start = DateTime.Now;
       while (_readingPortData)
       {

@@ -18,9 +18,9 @@ namespace ELBELIA.Devices
             var entity = "Win32_USBControllerDevice";
             var queryText = $"SELECT * FROM {entity}";
             var result = new List<string>();
-            using (var searcher = new ManagementObjectSearcher(queryText))
+            try
             {
-                try
+                using (var searcher = new ManagementObjectSearcher(queryText))
                 {
                     result = searcher.Get()
                         .Cast<ManagementBaseObject>()
@@ -40,10 +40,10 @@ namespace ELBELIA.Devices
                         .Select(match => match.Groups[1].Value)
                         .ToList();
                 }
-                catch (Exception ex)
-                {
-                    logger.DebugFormatted("Failed to determine FTDI port names. {0}", ex);
-                }
+            }
+            catch (Exception ex)
+            {
+                logger.DebugFormatted("Failed to determine FTDI port names. {0}", ex);
             }
 
             return result;
