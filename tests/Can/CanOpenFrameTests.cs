@@ -1,0 +1,24 @@
+using ELBELIA.Devices;
+using Xunit;
+
+namespace Tests.Can
+{
+    public class CanOpenFrameTests
+    {
+        [Fact]
+        public void CanOpenFramesRoundTripIndexSubindexAndRemoteRequest()
+        {
+            // Decoded as SerialCanPort decodes received bytes; index and subindex hold the bytes that need escaping.
+            var sdo = (CanOpenFrame)CanFrame.Create(CanOpenFrame.ToCanOpenFrame(CanData.CreateSdoRequest(true, 0x1B1E, 0x1E, 0x32, new byte[] { 1 })).ToPacket());
+            var request = sdo.ToCanData();
+            Assert.Equal((PacketType.SdoRequest, CanOpenSdoCommandSpecifiers.WriteRequest, (short)0x1B1E, (byte)0x1E, (byte)0x32),
+                (request.PacketType, request.CommandSpecifier, request.Index, request.SubIndex, request.Receiver));
+            Assert.False(sdo.IsRemoteTransmissionRequest);
+
+            var remote = (CanOpenFrame)CanFrame.Create(CanOpenFrame.ToCanOpenFrame(CanData.CreateTdpo4RTRData(null, 0x32)).ToPacket());
+            Assert.Equal((PacketType.Tpdo4, (byte)0x32), (remote.PacketType, remote.Sender));
+            Assert.True(remote.IsRemoteTransmissionRequest);
+            Assert.True(remote.ToCanData().IsRemoteTransmissionRequest);
+        }
+    }
+}
