@@ -91,7 +91,8 @@ namespace Tests.Can
             Assert.NotNull(received.Exception);
         }
 
-        private static Task<CanData> Exchange(SerialCanPort port, CanData request, Func<CanData, bool> isAnswer)
+        /// <summary>Writes the request and waits for its answer; the write happens before the first await.</summary>
+        private static async Task<CanData> Exchange(SerialCanPort port, CanData request, Func<CanData, bool> isAnswer)
         {
             var answer = new TaskCompletionSource<CanData>(TaskCreationOptions.RunContinuationsAsynchronously);
             void Received(object sender, CanDataReceivedEventArgs e)
@@ -99,8 +100,15 @@ namespace Tests.Can
                 if (isAnswer(e.Data)) { answer.TrySetResult(e.Data); }
             }
             port.CanDataReceived += Received;
-            port.Write(request);
-            return answer.Task.WaitAsync(TimeSpan.FromSeconds(10)).ContinueWith(t => { port.CanDataReceived -= Received; return t; }).Unwrap();
+            try
+            {
+                port.Write(request);
+                return await answer.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                port.CanDataReceived -= Received;
+            }
         }
 
         /// <summary>Reaches the port's packet processor for a module (protected), to see whether multi-packet sends are queued.</summary>
