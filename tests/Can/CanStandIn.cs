@@ -42,7 +42,7 @@ namespace Tests.Can
         public string PortName { get; }
 
         /// <summary>The converter with the DSP behind it; options as stubs/CanDevice takes them (--version N, --no-scio).</summary>
-        public static CanStandIn Start(string options = "") => new CanStandIn($"dotnet {DevicePath()} {options}".Trim(), true);
+        public static CanStandIn Start(string options = "") => new CanStandIn($"dotnet {StandIns.DllPath("CanDevice")} {options}".Trim(), true);
 
         /// <summary>A pty with nothing answering behind it.</summary>
         public static CanStandIn Silent() => new CanStandIn("sleep 60", false);
@@ -55,15 +55,6 @@ namespace Tests.Can
             _socat.WaitForExit(5000);
             _socat.Dispose();
             File.Delete(PortName);
-        }
-
-        private static string DevicePath()
-        {
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var root = output;
-            while (!File.Exists(Path.Combine(root.FullName, "ELBELIA.sln"))) root = root.Parent;
-            var path = Path.Combine(root.FullName, "stubs", "CanDevice", "bin", output.Parent.Name, "net10.0", "CanDevice.dll");
-            return File.Exists(path) ? path : throw new FileNotFoundException("Build the solution first: the CAN stand-in is missing.", path);
         }
     }
 }

@@ -12,17 +12,7 @@ namespace Tests.Scio
 
         public ScioServiceProcess()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            string configuration = dir.Parent.Name; // tests/bin/<configuration>/<framework>/
-            while (!File.Exists(Path.Combine(dir.FullName, "ELBELIA.sln")))
-            {
-                dir = dir.Parent ?? throw new InvalidOperationException("ELBELIA.sln not found above " + AppContext.BaseDirectory);
-            }
-            string dll = Path.Combine(dir.FullName, "stubs", "ScioService", "bin", configuration, "net10.0", "ScioService.dll");
-            if (!File.Exists(dll))
-            {
-                throw new InvalidOperationException(dll + " not found: build ELBELIA.sln first.");
-            }
+            string dll = StandIns.DllPath("ScioService");
 
             // The stand-in runs until its stdin closes.
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\"")
