@@ -24,7 +24,7 @@ namespace Tests.Devices
 
         private class Rig : Device
         {
-            public Rig(Board board) : base(new DeviceDebugLogger()) { AddModule(board); }
+            public Rig(Board[] boards) : base(new DeviceDebugLogger()) { foreach (var board in boards) AddModule(board); }
             public override string Name => "Rig";
             public override string Version => "1";
             protected override bool EnableDevice() => true;
@@ -35,8 +35,8 @@ namespace Tests.Devices
         {
             public readonly List<string> Installs = new List<string>();
 
-            public BoardInstaller(Board board, string minimum)
-                : base(new Rig(board), FirmwareVersionRequirement.ForMinimumVersion(new FirmwareVersion(Version.Parse(minimum)))) { }
+            public BoardInstaller(Board board, string minimum, params Board[] more)
+                : base(new Rig(more.Prepend(board).ToArray()), FirmwareVersionRequirement.ForMinimumVersion(new FirmwareVersion(Version.Parse(minimum)))) { }
 
             public override string FirmwareFileExtension => ".hex";
             public override string FirmwareFilePrefix => "dsp_";
@@ -116,6 +116,22 @@ namespace Tests.Devices
             Assert.Equal(FirmwareUpdateStatus.Finished, statuses.Last());
             Assert.Equal(FirmwareUpdateStatus.Pending, statuses[1]);
             Assert.Throws<InvalidOperationException>(() => multi.GetInstalledVersion(new Board("Loose", "1.0")));
+        }
+
+        [Fact]
+        public void MultiInstallerInstallsOnlyTheRequestedModulesOfEveryInstaller()
+        {
+            Board a1 = new Board("a1", "7.0"), a2 = new Board("a2", "7.0"), b1 = new Board("b1", "7.0"), b2 = new Board("b2", "7.0");
+            var a = new BoardInstaller(a1, "7.0", a2);
+            var b = new BoardInstaller(b1, "7.0", b2);
+            var multi = new MultiFirmwareInstaller<BoardInstaller>(a, b);
+
+            multi.Install(new FirmwareVersion(new Version(7, 5)), new IDeviceModule[] { a1, b1 });
+            multi.Install("dsp_7.6.hex", new IDeviceModule[] { a1, b1 });
+            multi.Install(new FirmwareVersion(new Version(7, 7)));
+
+            Assert.Equal(new[] { "7.5 to a1", "7.6 to a1", "7.7 to a1,a2" }, a.Installs);
+            Assert.Equal(new[] { "7.5 to b1", "7.6 to b1", "7.7 to b1,b2" }, b.Installs);
         }
 
         [Fact]

@@ -344,11 +344,12 @@ namespace ELBELIA.Devices.Firmware
                 {
                     var nextInstaller = _installersNotCompleted[0];
                     AttachInstallerEvents(nextInstaller);
+                    var modules = _moduleStatuses.Keys.Where(m => GetParent(m) == nextInstaller).ToList();
 
                     if (_currentVersion != null)
-                        nextInstaller.Install(_currentVersion);
+                        nextInstaller.Install(_currentVersion, modules);
                     else
-                        nextInstaller.Install(_currentFirmwarePath);
+                        nextInstaller.Install(_currentFirmwarePath, modules);
                 }
             }
         }
