@@ -38,7 +38,7 @@ namespace ELBELIA.Devices
         public CanOpenFrame(byte[] rawPacket, byte sender, byte receiver) : base(rawPacket)
         {
             Id = EndianAwareBitConverter.ToUInt16(EscapedPacket, 2, Endianness.Little) >> 3;
-            var extendedFrameFormat = rawPacket[5];
+            var extendedFrameFormat = EscapedPacket[4];
             IsRemoteTransmissionRequest = (extendedFrameFormat & 0x40) != 0;
 
             FunctionCode = Id & 0xff80;

@@ -5,6 +5,11 @@ namespace Tests.Can
 {
     public class CanOpenFrameTests
     {
+        private class Tpdo3RemoteRequest : CanData
+        {
+            public Tpdo3RemoteRequest(byte node) : base(0, node, 0, null, PacketType.Tpdo3) { IsRemoteTransmissionRequest = true; }
+        }
+
         [Fact]
         public void CanOpenFramesRoundTripIndexSubindexAndRemoteRequest()
         {
@@ -19,6 +24,10 @@ namespace Tests.Can
             Assert.Equal((PacketType.Tpdo4, (byte)0x32), (remote.PacketType, remote.Sender));
             Assert.True(remote.IsRemoteTransmissionRequest);
             Assert.True(remote.ToCanData().IsRemoteTransmissionRequest);
+
+            // COB-ID 0x3C5 puts 0x1E in the high id byte, which is escaped on the wire.
+            var escaped = (CanOpenFrame)CanFrame.Create(CanOpenFrame.ToCanOpenFrame(new Tpdo3RemoteRequest(0x45)).ToPacket());
+            Assert.Equal((PacketType.Tpdo3, (byte)0x45, true), (escaped.PacketType, escaped.Sender, escaped.IsRemoteTransmissionRequest));
         }
     }
 }
