@@ -45,6 +45,13 @@ namespace Tests.Scio
         }
 
         [Fact]
+        public async Task NoServiceListeningMeansDeviceNotConnected()
+        {
+            var error = await Assert.ThrowsAsync<ScioDeviceException>(() => _client.Connect());
+            Assert.Equal("SCiO scan request failed: device not connected", error.Message);
+        }
+
+        [Fact]
         public async Task ScanStripsUnifiedPrefixAndScansExport()
         {
             using var service = new ScioServiceProcess();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Cache;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using ELBELIA.Devices.Properties;
@@ -178,7 +179,8 @@ namespace ELBELIA.Devices.Scio
             }
             catch (WebException we)
             {
-                if (we.Status == WebExceptionStatus.ConnectFailure)
+                if (we.Status == WebExceptionStatus.ConnectFailure ||
+                    (we.InnerException as HttpRequestException)?.HttpRequestError == HttpRequestError.ConnectionError)
                 {
                     throw new ScioDeviceException(Resource.ScioModule_SCiO_Scan_Request_Failed_Device_Not_Connected_Message, we);
                 }
