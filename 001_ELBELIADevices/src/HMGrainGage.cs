@@ -578,7 +578,7 @@ namespace ELBELIA.Devices
                 {
                     foreach (var attachment in grainGageAttachments)
                         attachment.OnDataRetrieved(data);
-                });
+                }).ConfigureAwait(false);
                 Logger.Info(string.Format("It took {0} ms to notify attachments that {1} was retrieved", timer.ElapsedMilliseconds, data.DataType));
                 handle.Set();
             }

@@ -288,6 +288,8 @@ namespace ELBELIA.Devices
             var measurementAggregator = GetGrainMeasurementAggregator(observer, currentCycle);
             var testWeight = measurementAggregator.GetTestWeightData(observer, currentSubSample);
             var weight = measurementAggregator.GetWeightData(observer, currentSubSample);
+            if (testWeight == null)
+                return null;
 
             foreach (var dependency in testWeight.DependencyValues)
             {
@@ -341,7 +343,7 @@ namespace ELBELIA.Devices
         public GrainGageCycleValue GetSubSampleTestWeightData(int observer, int currentCycle, int currentSubSample)
         {
             var testWeightData = GetGrainMeasurementAggregator(observer, currentCycle).GetTestWeightData(observer, currentSubSample);
-            return new GrainGageCycleValue(testWeightData.Data, testWeightData.Units, null);
+            return testWeightData == null ? null : new GrainGageCycleValue(testWeightData.Data, testWeightData.Units, null);
         }
 
         public int CurrentSubSample

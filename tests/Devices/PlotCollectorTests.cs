@@ -72,13 +72,14 @@ namespace Tests.Devices
 
         public class Gage : HMGrainGage
         {
-            private readonly DeviceProperty<double> _weight, _moisture, _testWeight;
+            private readonly DeviceProperty<double> _weight, _moisture, _testWeight, _cycleTime;
 
             public Gage() : base(new DeviceScriptRunner("Gage"), new DeviceDebugLogger())
             {
                 _weight = Source("Weight");
                 _moisture = Source("Moisture");
                 _testWeight = Source("TestWeight");
+                _cycleTime = Source("CycleTime");
                 ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Measure(1000.0, 13.0, 76.0)");
                 ScriptRunner.LoadDeviceScript(DeviceScriptType.Tare, "device.Tares += 1");
             }
@@ -87,10 +88,24 @@ namespace Tests.Devices
                 (DeviceProperty<double>)RegisterDetachedProperty<double>(name, new DevicePropertyMetadata(name)).AsDataSource();
 
             public int Tares { get; set; }
+            public bool SubSamples { get; set; }
 
             // The readings arrive on the CAN receive thread while the cycle script waits for them.
-            public void Measure(double weight, double moisture, double testWeight) =>
-                Task.Run(() => { _weight.SetValue(weight); _moisture.SetValue(moisture); _testWeight.SetValue(testWeight); }).Wait();
+            public void Measure(double weight, double moisture, double testWeight) => Task.Run(() => Report(weight, moisture, testWeight)).Wait();
+
+            // The script itself reports the readings, on the script's own thread.
+            public void Report(double weight, double moisture, double testWeight)
+            {
+                _weight.SetValue(weight);
+                _moisture.SetValue(moisture);
+                _testWeight.SetValue(testWeight);
+            }
+
+            protected override IGrainMeasurementAggregator GetGrainMeasurementAggregator(DevicePropertyUnits weightUnits, Dictionary<string, IDeviceProperty> weightDependencies,
+                DevicePropertyUnits moistureUnits, Dictionary<string, IDeviceProperty> moistureDependencies,
+                DevicePropertyUnits testWeightUnits, Dictionary<string, IDeviceProperty> testWeightDependencies) => SubSamples
+                ? new SubSampleGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies, 0, "Weight", _cycleTime, null)
+                : base.GetGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies);
 
             protected override void Cycle(CollectionMode mode) => QueueScript(CycleScriptType.Plot, CurrentObserver);
             public override IDataSourceProperty WeightDataSource => _weight;
@@ -176,6 +191,25 @@ namespace Tests.Devices
             var data = recorder.Data.OrderBy(d => d.DataType).Select(d => $"{d.DataType} {d.Weight} {d.Moisture} {d.TestWeight} x{d.Count}");
             Assert.Equal(new[] { "Plot 1000 13 76 x1", "Cycle 1000 13 76 x1" }, data);
             Assert.Equal(new[] { "pre-plot 1", "cycle 1", "plot 1" }, recorder.Hooks);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReadingsReportedByThePlotScriptCompleteThePlotPromptly(bool subSamples)
+        {
+            using var gage = new Gage { SubSamples = subSamples };
+            var recorder = new Recorder();
+            gage.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Report(5.0, 20.0, 72.0)");
+            gage.AttachAttachment(recorder);
+            gage.Enable();
+
+            gage.StartCollection();
+            gage.Cycle();
+            Assert.True(recorder.PlotDone.Wait(5000));
+            gage.StopCollection();
+
+            Assert.Contains("Plot 5 20 72", recorder.Data.Select(d => $"{d.DataType} {d.Weight} {d.Moisture} {d.TestWeight}"));
         }
     }
 }
