@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Scripting;
@@ -59,6 +60,12 @@ namespace Tests.Scripting
             runner.DeviceScriptCompleted += (s, e) => exit = e;
             Assert.Throws<DeviceScriptException>(() => runner.RunDeviceScript(DeviceScriptType.GleanStop));
             Assert.Equal((DeviceScriptStatus.Aborted, 3), (exit.ScriptStatus, exit.ErrorCode));
+
+            var custom = new TaskCompletionSource<ScriptCompletedEventArgs>();
+            runner.CustomScriptCompleted += (s, e) => custom.TrySetResult(e);
+            runner.QueueCustomScript("import sys\nsys.exit(5)");
+            Assert.True(custom.Task.Wait(10000));
+            Assert.Equal((DeviceScriptStatus.Aborted, 5), (custom.Task.Result.ScriptStatus, custom.Task.Result.ErrorCode));
         }
 
         [Fact]

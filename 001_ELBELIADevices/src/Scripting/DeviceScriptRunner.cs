@@ -1118,7 +1118,7 @@ namespace ELBELIA.Devices.Scripting
                     this.OnCustomScriptCompleted(DeviceScriptStatus.Successful);
                     }
 
-                catch (SystemExitException exitException)
+                catch (Exception wrapped) when (wrapped.GetBaseException() is SystemExitException exitException)
                     {
                     object exitCode;
                     int errorCode = exitException.GetExitCode(out exitCode);
