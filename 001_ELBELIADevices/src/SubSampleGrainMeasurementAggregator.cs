@@ -287,9 +287,9 @@ namespace ELBELIA.Devices
         {
             var measurementAggregator = GetGrainMeasurementAggregator(observer, currentCycle);
             var testWeight = measurementAggregator.GetTestWeightData(observer, currentSubSample);
-            var weight = measurementAggregator.GetWeightData(observer, currentSubSample);
             if (testWeight == null)
                 return null;
+            var weight = measurementAggregator.GetWeightData(observer, currentSubSample);
 
             foreach (var dependency in testWeight.DependencyValues)
             {

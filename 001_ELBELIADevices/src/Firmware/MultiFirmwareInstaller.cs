@@ -344,7 +344,7 @@ namespace ELBELIA.Devices.Firmware
                 {
                     var nextInstaller = _installersNotCompleted[0];
                     AttachInstallerEvents(nextInstaller);
-                    var modules = _moduleStatuses.Keys.Where(m => GetParent(m) == nextInstaller).ToList();
+                    var modules = GetModulePairings(_moduleStatuses.Keys)[nextInstaller];
 
                     if (_currentVersion != null)
                         nextInstaller.Install(_currentVersion, modules);
