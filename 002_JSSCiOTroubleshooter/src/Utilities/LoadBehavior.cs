@@ -20,7 +20,8 @@ namespace JS_SCiO_Troubleshooter.Utilities
 
             var command = GetOnLoadedCommand(frameworkElement);
 
-            frameworkElement.Loaded += (_, _) => command?.Execute(null);
+            frameworkElement.Loaded -= OnLoaded;
+            frameworkElement.Loaded += OnLoaded;
 
             // InitializeComponent() has already been called
             if (frameworkElement.IsLoaded)
@@ -28,5 +29,7 @@ namespace JS_SCiO_Troubleshooter.Utilities
                 command?.Execute(null);
             }
         }
+
+        private static void OnLoaded(object sender, RoutedEventArgs eventArguments) => GetOnLoadedCommand((FrameworkElement)sender)?.Execute(null);
     }
 }

@@ -315,7 +315,15 @@ namespace JS_SCiO_Troubleshooter.ViewModels
 
                     _canPort.CanDataReceived += canDataReceived;
 
-                    _canPort.Write(request);
+                    try
+                    {
+                        _canPort.Write(request);
+                    }
+                    catch
+                    {
+                        _canPort.CanDataReceived -= canDataReceived;
+                        throw;
+                    }
 
                     // If the timeout task completes before the TaskCompletionSource, we timed out.
                     if (await Task.WhenAny(tcs.Task, Task.Delay(1100)) == tcs.Task)
@@ -481,7 +489,15 @@ namespace JS_SCiO_Troubleshooter.ViewModels
 
                     _canPort.CanDataReceived += canDataReceived;
 
-                    _canPort.Write(request);
+                    try
+                    {
+                        _canPort.Write(request);
+                    }
+                    catch
+                    {
+                        _canPort.CanDataReceived -= canDataReceived;
+                        throw;
+                    }
 
                     // If the timeout task completes before the TaskCompletionSource, we timed out.
                     if (await Task.WhenAny(tcs.Task, Task.Delay(1100)) == tcs.Task)
