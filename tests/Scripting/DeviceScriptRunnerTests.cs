@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
@@ -27,7 +28,7 @@ namespace Tests.Scripting
     public class DeviceScriptRunnerTests
     {
         [Fact]
-        public void CycleScriptSeesHeaderVariablesAndDeviceAndCompletesSuccessfully()
+        public void CycleAndCustomScriptsSeeHeaderVariablesAndDeviceAndCompleteSuccessfully()
         {
             using var runner = new DeviceScriptRunner("Meter");
             var meter = new Meter(runner);
@@ -43,6 +44,9 @@ namespace Tests.Scripting
             var done = Assert.Single(completed);
             Assert.Equal((CycleScriptType.Plot, 1, DeviceScriptStatus.Successful), (done.ScriptType, done.Observer, done.ScriptStatus));
             Assert.False(runner.HasRunningOrQueuedCycleScript(CycleScriptType.Plot, 1));
+
+            runner.RunCustomScript("device.Reading = 5 * factor");
+            Assert.Equal(10.0, meter.Reading);
         }
 
         [Fact]
@@ -87,6 +91,40 @@ namespace Tests.Scripting
             Assert.True(SpinWait.SpinUntil(() => schedulerThread != null, 10000));
             Assert.True(schedulerThread.Join(10000));
             Assert.Equal(new[] { DeviceScriptStatus.Successful }, completed);
+        }
+
+        [Fact]
+        public void DeviceScriptQueuedTwiceStaysQueuedAndCallbackEndsBeforeRunReturns()
+        {
+            using var runner = new DeviceScriptRunner("Meter");
+            runner.LoadDeviceScript(DeviceScriptType.Tare, "gate.Wait()");
+            runner.LoadDeviceScript(DeviceScriptType.GleanStart, "pass");
+            var starts = 0;
+            runner.DeviceScriptStarting += (s, e) => Interlocked.Increment(ref starts);
+            var second = new ManualResetEventSlim();
+            runner.QueueDeviceScript(DeviceScriptType.Tare, new ScriptVariable("gate", new ManualResetEventSlim(true)));
+            runner.QueueDeviceScript(DeviceScriptType.Tare, new ScriptVariable("gate", second));
+            Assert.True(SpinWait.SpinUntil(() => starts == 2, 10000));
+            Assert.True(runner.HasRunningOrQueuedDeviceScript(DeviceScriptType.Tare));
+            second.Set();
+            Assert.True(SpinWait.SpinUntil(() => !runner.HasRunningOrQueuedDeviceScript(DeviceScriptType.Tare), 10000));
+
+            var returned = new ManualResetEventSlim();
+            string seen = null;
+            runner.RunDeviceScript(DeviceScriptType.GleanStart, e => seen = returned.Wait(500) ? "after return" : "before return");
+            returned.Set();
+            Assert.Equal("before return", seen);
+        }
+
+        [Fact]
+        public void CycleScriptKeyComparedWithNullIsUnequal()
+        {
+            var keyType = typeof(DeviceScriptRunner).Assembly.GetType("ELBELIA.Devices.Scripting.CycleScriptKey");
+            var key = Activator.CreateInstance(keyType, CycleScriptType.Plot, 1);
+            var results = new[] { new[] { key, null }, new[] { null, key } }.SelectMany(args => new[]
+                { keyType.GetMethod("op_Equality").Invoke(null, args), keyType.GetMethod("op_Inequality").Invoke(null, args) });
+            var typedEquals = keyType.GetMethod("Equals", new[] { keyType }).Invoke(key, new object[] { null });
+            Assert.Equal(new object[] { false, true, false, true, false }, results.Append(typedEquals));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace ELBELIA.Devices.Scripting
 
         public bool Equals(CycleScriptKey other)
         {
-            return Equals(other.CycleScriptType, CycleScriptType) && other.Observer == Observer;
+            return !ReferenceEquals(other, null) && Equals(other.CycleScriptType, CycleScriptType) && other.Observer == Observer;
         }
 
         public override bool Equals(object obj)
@@ -37,12 +37,12 @@ namespace ELBELIA.Devices.Scripting
 
         public static bool operator ==(CycleScriptKey left, CycleScriptKey right)
         {
-            return left.Equals(right);
+            return Equals(left, right);
         }
 
         public static bool operator !=(CycleScriptKey left, CycleScriptKey right)
         {
-            return !left.Equals(right);
+            return !Equals(left, right);
         }
     }
 }

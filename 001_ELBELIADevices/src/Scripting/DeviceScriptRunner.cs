@@ -197,7 +197,7 @@ namespace ELBELIA.Devices.Scripting
                 }
 
             ScriptSourceWrapper scriptSource = this._engineWrapper.CreateScriptSourceFromString(script);
-            ScriptScopeWrapper scriptScope = this.GetScope(scriptVariables);
+            ScriptScopeWrapper scriptScope = this.GetScope(this.CombineWithExistingVariables(scriptVariables));
             this.QueueCustomScript(scriptSource, scriptScope);
             }
 
@@ -227,7 +227,7 @@ namespace ELBELIA.Devices.Scripting
                 }
 
             ScriptSourceWrapper scriptSource = this._engineWrapper.CreateScriptSourceFromFile(file);
-            ScriptScopeWrapper scriptScope = this.GetScope(scriptVariables);
+            ScriptScopeWrapper scriptScope = this.GetScope(this.CombineWithExistingVariables(scriptVariables));
             this.QueueCustomScript(scriptSource, scriptScope);
             }
 
@@ -852,7 +852,7 @@ namespace ELBELIA.Devices.Scripting
                 }
 
             ScriptSourceWrapper scriptSource = this._engineWrapper.CreateScriptSourceFromString(script);
-            ScriptScopeWrapper scriptScope = this.GetScope(scriptVariables);
+            ScriptScopeWrapper scriptScope = this.GetScope(this.CombineWithExistingVariables(scriptVariables));
             this.QueueCustomScript(scriptSource, scriptScope);
             }
 
@@ -987,10 +987,7 @@ namespace ELBELIA.Devices.Scripting
 
             lock (this._scriptLock)
                 {
-                if (!this._inProcessDeviceScripts.Contains(deviceScriptType))
-                    {
-                    this._inProcessDeviceScripts.Add(deviceScriptType);
-                    }
+                this._inProcessDeviceScripts.Add(deviceScriptType);
                 }
 
             Action queuedTask = () =>

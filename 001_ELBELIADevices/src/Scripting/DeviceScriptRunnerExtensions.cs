@@ -163,8 +163,14 @@ namespace ELBELIA.Devices.Scripting
             EventHandler<DeviceScriptCompletedEventArgs> eventHandler = (sender, args) =>
             {
                 completedArgs = args;
-                waitHandle.Set();
-                if (callback != null) callback(args);
+                try
+                {
+                    if (callback != null) callback(args);
+                }
+                finally
+                {
+                    waitHandle.Set();
+                }
             };
 
             scriptRunner.DeviceScriptCompleted += eventHandler;
