@@ -67,5 +67,14 @@ class ScaleCalibration(object):
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void TypedTryGetMemberIsFalseForAValueOfAnotherType()
+        {
+            var engine = new PythonEngineWrapper();
+            object calibration = engine.Engine.Execute("type('Scale', (object,), {'tare_on_completion': 1})()");
+            Assert.False(engine.TryGetMember(calibration, "tare_on_completion", out bool tare));
+            Assert.True(engine.TryGetMember(calibration, "tare_on_completion", out int value) && value == 1);
+        }
     }
 }

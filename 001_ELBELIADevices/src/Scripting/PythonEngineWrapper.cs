@@ -213,7 +213,7 @@ namespace ELBELIA.Devices.Scripting
         public bool TryGetMember<T>(object pythonObject, string memberName, out T value)
         {
             object w;
-            if (!Engine.Operations.TryGetMember(pythonObject, memberName, out w))
+            if (!Engine.Operations.TryGetMember(pythonObject, memberName, out w) || !(w is T || w == null && default(T) == null))
             {
                 value = default(T);
                 return false;
