@@ -93,7 +93,7 @@ namespace ELBELIA.Devices.Scio
                     // remove 'unified_' from model names
                     foreach (var cropInfo in _cachedGetModelsResponse.Crops)
                     {
-                        cropInfo.Models = cropInfo.Models.Select(NormalizeConstituentName).ToArray();
+                        cropInfo.Models = cropInfo.Models?.Select(NormalizeConstituentName).ToArray();
                     }
                 }
             }

@@ -44,7 +44,7 @@ namespace ELBELIA.Devices.Scripting
             var newestDefaults =
                 defaultScripts.Where(s => s.FileName == scriptInfo.FileName &&
                                           s.GrainGageType == scriptInfo.GrainGageType)
-                              .OrderBy(v => v.Version)
+                              .OrderBy(v => string.Join(".", (v.Version ?? string.Empty).Split('.').Select(p => p.PadLeft(10, '0'))))
                               .LastOrDefault();
 
             if (newestDefaults != null)
