@@ -28,11 +28,27 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void KeepsRowsAfterBlankLineAndLoneQuoteField()
+        {
+            var result = Extract("Name,Qty\n1,2\n\n\",3\n4,5");
+            Assert.Empty(result.Errors);
+            Assert.Equal(new[] { new[] { "1", "2" }, new[] { "\"", "3" }, new[] { "4", "5" } }, result.Payload.Data);
+        }
+
+        [Fact]
         public void JoinsMultiLineRecordAndGoesOn()
         {
             var result = Extract("Name,Company,Qty\n1,\"Succeeded,\n Inc.\",42\n2,Plain,7");
             Assert.Empty(result.Errors);
             Assert.Equal(new[] { new[] { "1", "Succeeded," + Environment.NewLine + " Inc.", "42" }, new[] { "2", "Plain", "7" } }, result.Payload.Data);
+        }
+
+        [Fact]
+        public void JoinsMultiLineLastField()
+        {
+            var result = Extract("Name,Company\n1,\"Succeeded,\n Inc.\"\n2,Plain");
+            Assert.Empty(result.Errors);
+            Assert.Equal(new[] { new[] { "1", "Succeeded," + Environment.NewLine + " Inc." }, new[] { "2", "Plain" } }, result.Payload.Data);
         }
 
         [Fact]

@@ -187,11 +187,15 @@ namespace SELVEREN.Common.Csv
             // True while overFlowData holds a line whose last quoted field is still open and later
             // lines are being tested as its continuation.
             bool reachedAllTerminate = false;
-            // The loop ends at end of stream or at the first blank line, so lines after a blank
-            // line are not read.
-            while (!_inputStreamReader.EndOfStream && !string.IsNullOrEmpty(dataRow = _inputStreamReader.ReadLine()))
+            // The loop ends at end of stream; a blank line is counted and skipped, so the lines
+            // after it are still read.
+            while (!_inputStreamReader.EndOfStream && (dataRow = _inputStreamReader.ReadLine()) != null)
             {
                 rowsRead++;
+                if (dataRow.Length == 0)
+                {
+                    continue;
+                }
 
                 string rowToCheck;
                 // if we got here then all of the fields did not terminate column separator
@@ -243,7 +247,7 @@ namespace SELVEREN.Common.Csv
                         // every doubled quote collapsed to one, so "say ""hi""" becomes say "hi".
                         string fixedData;
                         // if item is in quotes trim them
-                        if (item.Length > 0 && item[0] == DOUBLE_QUOTE
+                        if (item.Length > 1 && item[0] == DOUBLE_QUOTE
                             && item[item.Length - 1] == DOUBLE_QUOTE)
                         {
                             // Only a field that both starts and ends with a quote is unwrapped:
@@ -384,12 +388,17 @@ namespace SELVEREN.Common.Csv
                 _fieldCloser = string.Format(FIELD_CLOSER_FORMAT, ListSeperator);
             }
             int closerStringIndex = row.IndexOf(_fieldCloser);
+            // A line whose only closing quote is its last character, such as Inc." closes the
+            // pending field as the last field of the record.
+            if (closerStringIndex == -1 && row.EndsWith(DOUBLE_QUOTE.ToString()))
+            {
+                closerStringIndex = row.Length - 1;
+            }
             // if it doesn't contain the closing string this is not a continuation
             if (closerStringIndex == -1)
             {
-                // A line with no closer never closes a field before a separator, so it is not
-                // taken as a continuation. This includes a line whose only closing quote is its
-                // last character, such as Inc."
+                // A line with no closer never closes a field, so it is not taken as a
+                // continuation.
                 return false;
             }
 
