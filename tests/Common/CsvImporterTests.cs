@@ -11,10 +11,10 @@ namespace Tests.Common
 {
     public class CsvImporterTests
     {
-        private static CsvExtraction Extract(string text, List<ProgressEventArgs> progress = null, bool bom = false)
+        private static CsvExtraction Extract(string text, List<ProgressEventArgs> progress = null, bool bom = false, string separator = ",")
         {
             var bytes = (bom ? Encoding.UTF8.GetPreamble() : new byte[0]).Concat(Encoding.UTF8.GetBytes(text)).ToArray();
-            var importer = new CsvImporter(new StreamReader(new MemoryStream(bytes)), ",");
+            var importer = new CsvImporter(new StreamReader(new MemoryStream(bytes)), separator);
             importer.ProgressChanged += (s, e) => progress?.Add(e);
             return importer.ExtractCsvPayload();
         }
@@ -33,6 +33,14 @@ namespace Tests.Common
             var result = Extract("Name,Qty\n1,2\n\n\",3\n4,5");
             Assert.Empty(result.Errors);
             Assert.Equal(new[] { new[] { "1", "2" }, new[] { "\"", "3" }, new[] { "4", "5" } }, result.Payload.Data);
+        }
+
+        [Fact]
+        public void SplitsOnPipeSeparator()
+        {
+            var result = Extract("Name|Qty\n1|\"a|b\"", separator: "|");
+            Assert.Equal(new[] { "Name", "Qty" }, result.Payload.Header);
+            Assert.Equal(new[] { new[] { "1", "a|b" } }, result.Payload.Data);
         }
 
         [Fact]
@@ -69,6 +77,7 @@ namespace Tests.Common
         {
             var result = Extract("Name,Qty\n1,2", bom: true);
             Assert.Equal("Name", result.Payload.Header[0]);
+            Assert.Equal("Name", Extract("\nName,Qty\n1,2", bom: true).Payload.Header[0]);
         }
     }
 }

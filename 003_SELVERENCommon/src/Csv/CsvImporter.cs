@@ -97,8 +97,8 @@ namespace SELVEREN.Common.Csv
                 throw new ArgumentNullException("inputStreamReader");
             }
             // The separator is required because it starts the splitting pattern and the field
-            // opener and closer strings. It is inserted into the pattern text as is, so it is read
-            // as regex syntax.
+            // opener and closer strings. It is escaped before it goes into the pattern text, so a
+            // pipe or a dot is matched literally.
             if (string.IsNullOrEmpty(listSeperator))
             {
                 throw new ArgumentException(Resource.CsvImporter_CsvImporter_The_list_seperator_cannot_be_an_empty_string_, "listSeperator");
@@ -113,7 +113,7 @@ namespace SELVEREN.Common.Csv
             // up to the end of the line, so separators inside quoted fields are not split on. For
             // a,"b,c",d the first comma has two quotes after it and splits, while the comma
             // between b and c has one quote after it and does not, giving a, "b,c" and d.
-            _splitterRegex = new Regex(string.Format(CSV_REGEX_FORMAT, ListSeperator), RegexOptions.Compiled);
+            _splitterRegex = new Regex(string.Format(CSV_REGEX_FORMAT, Regex.Escape(ListSeperator)), RegexOptions.Compiled);
         }
 
         #endregion
@@ -153,7 +153,8 @@ namespace SELVEREN.Common.Csv
             int rowsRead = 0;
             string dataRow;
             // find the first not empty line
-            while (string.IsNullOrEmpty((dataRow = _inputStreamReader.ReadLine())))
+            // GetLineCount's rewind makes a byte order mark read as \uFEFF, so it is trimmed here
+            while (string.IsNullOrEmpty((dataRow = _inputStreamReader.ReadLine()?.TrimStart('\uFEFF'))))
             {
                 // Leading blank lines are skipped but still counted, so later line numbers match
                 // their positions in the file.
@@ -170,8 +171,8 @@ namespace SELVEREN.Common.Csv
             // The first non-blank line is the header. It is split with the same regex but, unlike
             // data rows, its fields keep their enclosing quotes and doubled quotes.
             rowsRead++;
-            // split up the dataRow and create the header from it; GetLineCount's rewind makes a byte order mark read as \uFEFF
-            var headers = _splitterRegex.Split(dataRow.TrimStart('\uFEFF')).ToList();
+            // split up the dataRow and create the header from it
+            var headers = _splitterRegex.Split(dataRow).ToList();
             NotifyProgressChanged(rowsRead, totalRows);
 
             // create the csv payload
