@@ -54,10 +54,9 @@ namespace SELVEREN.Common.Tasks
         {
             if (!disposing) return;
 
-            _cancellationTokenSource.Cancel();
-
             if (_thread != null)
             {
+                // The worker runs the tasks still queued before it leaves, so no one waits on them forever.
                 _tasks.CompleteAdding();
                 _thread.Join();
                 _tasks.Dispose();
@@ -65,6 +64,8 @@ namespace SELVEREN.Common.Tasks
                 _tasks = null;
                 _thread = null;
             }
+
+            _cancellationTokenSource.Cancel();
         }
 
         protected override IEnumerable<Task> GetScheduledTasks()
