@@ -59,11 +59,11 @@ namespace System
         public static byte[] ToByteArray<T>(this T obj) where T : struct
         {
             // Marshals into an unmanaged buffer sized by Marshal.SizeOf, then copies that buffer
-            // out as managed bytes.
+            // out as managed bytes. The fresh buffer holds no old structure, so none is freed.
             var rawsize = Marshal.SizeOf(obj);
             var rawdatas = new byte[rawsize];
             var handle = Marshal.AllocHGlobal(rawsize);
-            Marshal.StructureToPtr(obj, handle, true);
+            Marshal.StructureToPtr(obj, handle, false);
             Marshal.Copy(handle, rawdatas, 0, rawsize);
             Marshal.FreeHGlobal(handle);
             return rawdatas;
@@ -76,9 +76,15 @@ namespace System
             // array makes Marshal.Copy throw.
             var rawsize = Marshal.SizeOf(obj);
             var handle = Marshal.AllocHGlobal(rawsize);
-            Marshal.Copy(bytearray, 0, handle, rawsize);
-            obj = (T) Marshal.PtrToStructure(handle, obj.GetType());
-            Marshal.FreeHGlobal(handle);
+            try
+            {
+                Marshal.Copy(bytearray, 0, handle, rawsize);
+                obj = (T) Marshal.PtrToStructure(handle, obj.GetType());
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(handle);
+            }
         }
     }
 }
