@@ -383,7 +383,7 @@ namespace SELVEREN.Common
                 // A negative due time is relative, in 100-nanosecond units: Period 10 gives
                 // -100000, so the first expiry comes 10 ms from now and later ones every Period
                 // ms.
-                long duetime = -Period * 10000;
+                long duetime = -Period * 10000L;
                 if (!SetWaitableTimer(
                     _timerHandle,
                     ref duetime,
@@ -395,6 +395,9 @@ namespace SELVEREN.Common
                     throw new Win32Exception(
                         string.Format("Failed to set timer with error: {0}.", Marshal.GetLastWin32Error()));
                 }
+
+                // Raises the system timer resolution to Precision while running; Stop lowers it again.
+                timeBeginPeriod((uint)Precision);
 
                 // Set only after the native timer is armed, so if SetWaitableTimer throws, the
                 // timer still counts as stopped.
@@ -425,6 +428,8 @@ namespace SELVEREN.Common
                         string.Format("Failed to cancel timer with error: {0}", Marshal.GetLastWin32Error()));
                 }
 
+                timeEndPeriod((uint)Precision);
+
                 _callbackThreadKillEvent.Set();
                 // When Stop is called from inside the callback, the thread cannot join itself; it
                 // sees the kill event on its next wait and exits.
@@ -436,7 +441,16 @@ namespace SELVEREN.Common
                     // a thread, it will not always be effective. The common language runtime does not guarantee
                     // that an aborted thread can be stopped. To determine whether a thread has actually aborted,
                     // use Thread.Join with a timeout value. 
-                    _callbackThread.Abort();
+                    try
+                    {
+                        _callbackThread.Abort();
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // .NET cannot abort a thread. This one takes the kill event when its callback
+                        // returns; if Start comes first, the new thread takes it and this one goes on
+                        // serving the timer, so one thread still runs the callbacks.
+                    }
                 }
 
                 // Cleared even when the thread had to be aborted, so a later Start creates a new
