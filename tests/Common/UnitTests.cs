@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SELVEREN.Common.Units;
 using Xunit;
 
@@ -22,6 +23,15 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void ReverseConversionBetweenEqualSizedUnitsKeepsValue()
+        {
+            var liters = Unit.Register("L", "liters", new UnitConverter[0], "TestLiters");
+            var cubicDecimeters = Unit.Register("dm³", "cubic decimeters", UnitConverter.New("TestLiters", v => System.Convert.ToDecimal(v), "TestCubicDecimeters"), "TestCubicDecimeters");
+            Assert.Equal(2.0, UnitConverter.ConvertValue(2.0, cubicDecimeters, liters), 10);
+            Assert.Equal(4m, UnitConverter.ConvertValue(4m, cubicDecimeters, liters));
+        }
+
+        [Fact]
         public void ConversionWithoutPathThrows()
         {
             Assert.Throws<UnitConversionException>(() => UnitConverter.ConvertValue(1.0, Unit.Volts, Unit.Kilograms));
@@ -33,6 +43,7 @@ namespace Tests.Common
             Assert.True(new UnitValue(1m, Unit.Kilograms) == new UnitValue(1000m, Unit.Grams));
             Assert.False(new UnitValue(1m, Unit.Kilograms) == new UnitValue(999m, Unit.Grams));
             Assert.False(new UnitValue(1m, Unit.Kilograms) == new UnitValue(1m, Unit.Volts));
+            Assert.Single(new HashSet<UnitValue> { new UnitValue(1m, Unit.Kilograms), new UnitValue(1000m, Unit.Grams), new UnitValue(1.0, Unit.Kilograms) });
         }
     }
 }

@@ -1579,7 +1579,7 @@ namespace SELVEREN.Common.Units
                         double converted = val / single;
                         if (single.Equals(1.0d))
                         {
-                            converted = (1/val);
+                            converted = val;
                         }
 
                         return System.Convert.ToDouble(converted);
@@ -1592,7 +1592,7 @@ namespace SELVEREN.Common.Units
                     decimal converted2 = val2 / single2;
                     if (single2.Equals(decimal.One))
                     {
-                        converted2 = (decimal) 1 / val2;
+                        converted2 = val2;
                     }
 
                     return System.Convert.ToDecimal(converted2);

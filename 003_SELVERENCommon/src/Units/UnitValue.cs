@@ -142,10 +142,9 @@ namespace SELVEREN.Common.Units
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return ((_units != null ? _units.GetHashCode() : 0) * 397) ^ (_value != null ? _value.GetHashCode() : 0);
-            }
+            // Equals matches values across number types, convertible units and within CloseEnough,
+            // so no hash of the value or the unit agrees with it; all values share one hash.
+            return 0;
         }
 
         public static bool operator ==(UnitValue left, UnitValue right)
