@@ -2,8 +2,8 @@
  * Keeps at most a fixed number of values by key in a Dictionary, creates missing values with a
  * supplied factory, and evicts the least recently used key when a new key needs room. A List of
  * keys records use order, oldest first. Get, Override and BulkOverride all go through UpdateCache,
- * which trims before inserting a new key and then moves the key to the end. Only Get takes a lock,
- * on the dictionary itself; the other public methods run without one.
+ * which trims before inserting a new key and then moves the key to the end. Every public method
+ * takes the same lock, on the dictionary itself.
  */
 using System;
 using System.Collections.Generic;
@@ -114,7 +114,10 @@ namespace SELVEREN.Common.Caching
         {
             // A key already present is replaced in place and promoted; a new key may first evict
             // the oldest entry.
-            UpdateCache(key, value, !_cache.ContainsKey(key));
+            lock (_cache)
+            {
+                UpdateCache(key, value, !_cache.ContainsKey(key));
+            }
         }
         /// <summary>
         /// Removes (evicts) a key and its value from the cache.
@@ -123,7 +126,10 @@ namespace SELVEREN.Common.Caching
         public void Invalidate(TKey key)
         {
             // Removing a key that is not cached changes neither collection.
-            RemoveKeyFromCache(key);
+            lock (_cache)
+            {
+                RemoveKeyFromCache(key);
+            }
         }
         /// <summary>
         /// Removes (evicts) based on a use defined predicate a key 
@@ -134,10 +140,13 @@ namespace SELVEREN.Common.Caching
         {
             // Matching keys are copied to a list before removal because changing a Dictionary
             // while enumerating its Keys makes the enumerator throw.
-            var matchingKeys = _cache.Keys.Where(keyPredicate).ToList();
-            foreach (var key in matchingKeys)
+            lock (_cache)
             {
-                RemoveKeyFromCache(key);
+                var matchingKeys = _cache.Keys.Where(keyPredicate).ToList();
+                foreach (var key in matchingKeys)
+                {
+                    RemoveKeyFromCache(key);
+                }
             }
         }
         /// <summary>
@@ -145,8 +154,11 @@ namespace SELVEREN.Common.Caching
         /// </summary>
         public void InvalidateAll()
         {
-            _cache.Clear();
-            _lruList.Clear();
+            lock (_cache)
+            {
+                _cache.Clear();
+                _lruList.Clear();
+            }
         }
         /// <summary>
         /// Attempts to retreive a cached value for a specificed key from the lru cache.
@@ -157,7 +169,10 @@ namespace SELVEREN.Common.Caching
         public bool TryGetValue(TKey key, out TValue value)
         {
             // This lookup does not promote the key, so it does not protect an entry from eviction.
-            return InternalTryGetValueFromCache(key, out value);
+            lock (_cache)
+            {
+                return InternalTryGetValueFromCache(key, out value);
+            }
         }
 
 
@@ -246,11 +261,14 @@ namespace SELVEREN.Common.Caching
         {
             // Each key is handled like an Override with a value from valueFunc; if valueFunc
             // throws, keys earlier in the sequence stay updated.
-            foreach (var key in keys)
+            lock (_cache)
             {
-                // With more new keys than the capacity, later keys evict earlier ones from the
-                // same batch. For example, a, b, c with a capacity of 2 leaves only b and c.
-                UpdateCache(key, valueFunc(key), !_cache.ContainsKey(key));
+                foreach (var key in keys)
+                {
+                    // With more new keys than the capacity, later keys evict earlier ones from the
+                    // same batch. For example, a, b, c with a capacity of 2 leaves only b and c.
+                    UpdateCache(key, valueFunc(key), !_cache.ContainsKey(key));
+                }
             }
         }
     }
