@@ -78,8 +78,9 @@ namespace SELVEREN.Common
                     // Wait for message available
                     _messageAvailable.WaitOne();
 
-                    // Return message
-                    return Take();
+                    // Return message; starting over checks the queue under _lock again, since a
+                    // Clear after the wake may have emptied it
+                    return WaitMessage();
                 });
         }
 
