@@ -33,7 +33,7 @@ namespace SELVEREN.Common
         /// <param name="fileSystemNameBuffer">The file system name buffer.</param>
         /// <param name="fileSystemNameSize">Size of the file system name.</param>
         [DllImport("kernel32.dll", SetLastError = false)]
-        internal static extern long GetVolumeInformation(string pathName, System.Text.StringBuilder volumeNameBuffer, uint volumeNameSize, ref uint volumeSerialNumber, ref uint maximumComponentLength, ref uint fileSystemFlags, System.Text.StringBuilder fileSystemNameBuffer, uint fileSystemNameSize);
+        internal static extern bool GetVolumeInformation(string pathName, System.Text.StringBuilder volumeNameBuffer, uint volumeNameSize, ref uint volumeSerialNumber, ref uint maximumComponentLength, ref uint fileSystemFlags, System.Text.StringBuilder fileSystemNameBuffer, uint fileSystemNameSize);
 
         /// <summary>
         /// Determine the type of network connection.
