@@ -72,5 +72,19 @@ namespace Tests.Common
             queue.Send(3);
             Assert.Equal(3, await pending.WaitAsync(TimeSpan.FromSeconds(5)));
         }
+
+        [Fact]
+        public async Task MessageQueueReceiverSurvivesClear()
+        {
+            using var queue = new MessageQueue<int>();
+            var receiver = Task.Run(() => { for (int i = 0; i < 2000; i++) queue.WaitMessage(); });
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!receiver.IsCompleted && DateTime.UtcNow < until)
+            {
+                queue.Send(1);
+                queue.Clear();
+            }
+            await receiver.WaitAsync(TimeSpan.FromSeconds(1));
+        }
     }
 }
