@@ -59,6 +59,21 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void ScriptModuleReportsFailedCommandsWithoutWaitingForTheDecision()
+        {
+            var failure = new DeviceCommandException("No reply from node 0x30");
+            Func<CommandExecutionState> failing = () => new CommandExecutionState(failure);
+            _processor.CommandFailed += (s, e) => e.Ignore = true;
+
+            Assert.Same(failure, Assert.Throws<DeviceCommandException>(() => CommandHandlerModule.process_result(_processor.ExecuteCommand(failing, 9, null, false))));
+
+            var results = new List<IDeviceCommandResult> { _processor.ExecuteCommand(() => CommandExecutionState.Success, 10, null, false), _processor.ExecuteCommand(failing, 9, null, false) };
+            _processor.CompleteCommand(10);
+            Assert.Equal(CommandHandlerModule.COMMAND_ABORT, CommandHandlerModule.wait_on_multiple_results(results)[0]);
+            Assert.Equal(CommandHandlerModule.COMMAND_SUCCESS, CommandHandlerModule.wait_on_multiple_results(new List<IDeviceCommandResult>())[0]);
+        }
+
+        [Fact]
         public void LockedKeyHoldsBackItsExclusionsUntilItsCommandCompletes()
         {
             Assert.True(_processor.TryLockKey(0xF9, out _));

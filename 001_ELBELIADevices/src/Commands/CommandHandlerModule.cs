@@ -53,7 +53,7 @@ namespace ELBELIA.Devices.Commands
         /// <param name="wait_for_decision">if set to <c>true</c> [wait_for_decision].</param>
         public static PythonTuple wait_on_multiple_results(IList<IDeviceCommandResult> results, bool wait_for_decision = false, int total_timeout = 10000)
         {
-            if (!WaitHandle.WaitAll(results.Select(r => r.CommandWaitHandle).ToArray(), total_timeout))
+            if (results.Count > 0 && !WaitHandle.WaitAll(results.Select(r => r.CommandWaitHandle).ToArray(), total_timeout))
             {
                 return new PythonTuple(new object[] {COMMAND_NO_SIGNAL, new Int32[0]});
             }
@@ -79,6 +79,11 @@ namespace ELBELIA.Devices.Commands
                             status.Add(COMMAND_RETRY);
                         else
                             status.Add(COMMAND_SUCCESS);
+                    }
+                    else
+                    {
+                        status.Add(COMMAND_ABORT);
+                        abort = true;
                     }
                 }
             }
@@ -118,7 +123,7 @@ namespace ELBELIA.Devices.Commands
                         return COMMAND_SUCCESS;
                 }
                 else
-                    return COMMAND_SUCCESS;
+                    return COMMAND_ABORT;
             }
         }
     }
