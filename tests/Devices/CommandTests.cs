@@ -83,6 +83,8 @@ namespace Tests.Devices
             Assert.False(_processor.TryLockKey(0xFF, out var blocker));
             Assert.Equal(0xF9, blocker);
             Assert.True(_processor.TryLockKey(0xFE, out _));
+            Assert.False(_processor.TryLockKey(0xFE, out var held, true, 50));
+            Assert.Equal(0xFE, held);
 
             Task.Run(() => { Thread.Sleep(50); _processor.CompleteCommand(0xF9); });
             Assert.True(_processor.TryLockKey(0xFF, out var locked, true, 2000));

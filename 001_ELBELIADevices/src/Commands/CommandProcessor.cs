@@ -597,7 +597,7 @@ namespace ELBELIA.Devices.Commands
 
             //always exclude the key itself
             if (compareKeys.Count == 0 && _lockExclusions.ContainsKey(key))
-                compareKeys = _lockExclusions[key];
+                compareKeys = _lockExclusions[key].ToList();
 
             //the obvious solution is to exclude other instances of the same key;
             //However, we allow processing of commands to interleave with the same id
@@ -616,7 +616,7 @@ namespace ELBELIA.Devices.Commands
 
                 //get the list of device command results to wait on to signal this thread may proceed
                 if (found)
-                    searchSpace = _results[lockingKey];
+                    searchSpace = _results[lockingKey].ToList();
             }
 
             if (found)
@@ -627,7 +627,8 @@ namespace ELBELIA.Devices.Commands
                     return false;
                 }
 
-                if (!WaitHandle.WaitAll(searchSpace.Select(pair => pair.Key.CommandWaitHandle).ToArray(), timeout))
+                //a key locked here has no results, so there is nothing to wait on
+                if (searchSpace.Count == 0 || !WaitHandle.WaitAll(searchSpace.Select(pair => pair.Key.CommandWaitHandle).ToArray(), timeout))
                 {
                     lockedKey = lockingKey;
                     return false;
@@ -642,8 +643,14 @@ namespace ELBELIA.Devices.Commands
 
             lock (Gate)
             {
-                if (!_results.ContainsKey(key))
-                    _results.Add(key, new List<KeyValuePair<DeviceCommandResult, DeviceCommandCallback>>());
+                //another thread may have locked the key or one of its exclusions since the check above
+                foreach (var pair in _results.Where(pair => compareKeys.Contains(pair.Key)))
+                {
+                    lockedKey = pair.Key;
+                    return false;
+                }
+
+                _results.Add(key, new List<KeyValuePair<DeviceCommandResult, DeviceCommandCallback>>());
             }
 
             lockedKey = key;
