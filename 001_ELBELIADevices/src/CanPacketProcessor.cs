@@ -159,9 +159,10 @@ namespace ELBELIA.Devices
                     HandleRequestToSend(canFrame);
                     return;
                 case PacketType.ClearToSend:
-                    if (_currentSendOperation != null)
+                    var clearToSendOperation = _currentSendOperation;
+                    if (clearToSendOperation != null)
                     {
-                        _currentSendOperation.ProcessClearToSend(_canPort);
+                        clearToSendOperation.ProcessClearToSend(_canPort);
                     }
                     else
                     {
@@ -169,9 +170,10 @@ namespace ELBELIA.Devices
                     }
                     return;
                 case PacketType.EndOfMessage:
-                    if (_currentSendOperation != null)
+                    var endOfMessageOperation = _currentSendOperation;
+                    if (endOfMessageOperation != null)
                     {
-                        _currentSendOperation.ProcessEndOfMessageAcknowledgement(_canPort, canFrame);
+                        endOfMessageOperation.ProcessEndOfMessageAcknowledgement(_canPort, canFrame);
                     }
                     else
                     {
@@ -332,10 +334,9 @@ namespace ELBELIA.Devices
                         0x11, (byte) _packetsToReceive, 0x01,
                         0xFF, 0xFF, 0xFE, 0xEF, 0x00
                     });
+                _receiveMultiPacketTimer = new Timer(WhenReceiveMultiPacketTimerExpires, canFrame, TimeSpan.FromMilliseconds(ReceiveTimeout), TimeSpan.FromMilliseconds(-1));
             }
             _canPort.Write(clearToSendFrame);
-
-            _receiveMultiPacketTimer = new Timer(WhenReceiveMultiPacketTimerExpires, canFrame, TimeSpan.FromMilliseconds(ReceiveTimeout), TimeSpan.FromMilliseconds(-1));
         }
 
         private void ResetMultiPacketProcessor()
@@ -374,6 +375,7 @@ namespace ELBELIA.Devices
 
         private void HandleQueuedMultiPacketOperations()
         {
+            MultiPacketSendOperation operation;
             lock (_multiPacketLock)
             {
                 if (_pendingOperations.Count <= 0)
@@ -385,7 +387,7 @@ namespace ELBELIA.Devices
                     _logger.WarnFormatted("Cannot yet process pending multi packet operations because processing state is {0}", State);
                     return;
                 }
-                var operation = _pendingOperations.Dequeue();
+                operation = _pendingOperations.Dequeue();
                 if (_currentSendOperation != null)
                 {
                     _logger.InfoFormatted("Replacing {0} with {1}", _currentSendOperation, operation);
@@ -393,7 +395,7 @@ namespace ELBELIA.Devices
                 _currentSendOperation = operation;
                 State = MultiPacketState.Sending;
             }
-            _currentSendOperation.SendRequestToSend(_canPort);
+            operation.SendRequestToSend(_canPort);
         }
 
         private CanData ConvertReceivedMultiPacketToCanData()

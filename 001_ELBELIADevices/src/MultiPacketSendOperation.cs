@@ -207,11 +207,15 @@ namespace ELBELIA.Devices
             _logger.InfoFormatted("Retrying multi packet send operation {0}", this);
             // we only send the retry while we are waitin for the clear to send.  After that we are going to be sending data, so don't really want to muck that up.
             var eventArgs = (TimerEventArgs) state;
-            if (eventArgs.Frame != null && eventArgs.State == MultiPacketSendState.AwaitingClearToSend)
+            lock (_operationLock)
             {
-                var abortMessage = GetAbortMessage();
-                eventArgs.CanPort.Write(abortMessage);
-                eventArgs.CanPort.Write(eventArgs.Frame);
+                // the clear to send disposes the retry timer under this lock before the data goes out
+                if (eventArgs.Frame != null && _retryTimer != null && State == MultiPacketSendState.AwaitingClearToSend)
+                {
+                    var abortMessage = GetAbortMessage();
+                    eventArgs.CanPort.Write(abortMessage);
+                    eventArgs.CanPort.Write(eventArgs.Frame);
+                }
             }
         }
         
