@@ -363,7 +363,7 @@ namespace ELBELIA.Devices
             if (canDataReceived) { break; }
           }
 
-          return IsOpen;
+          return canDataReceived;
         }
 
         _detectingCanData = true;
@@ -571,10 +571,10 @@ namespace ELBELIA.Devices
 
                  ParsePacketData(portData);
 
+                 var readTime = (DateTime.Now - _lastRead);
+                 _lastRead = DateTime.Now;
                  if (Logger.IsDebugEnabled)
                  {
-                   var readTime = (DateTime.Now - _lastRead);
-                   _lastRead = DateTime.Now;
                    if (readTime.TotalMilliseconds > 500)
                    {
                      Logger.DebugFormatted($"Time since last port read {readTime.TotalMilliseconds} ms");
@@ -940,7 +940,6 @@ namespace ELBELIA.Devices
       {
         try
         {
-          RaisePreviewCanFrameReceived(canFrameEvent);
           if (!canFrameEvent.Handled)
           {
             _rawPackets.TryAdd(canFrameEvent.Frame);

@@ -19,10 +19,13 @@ namespace Tests.Can
             port.Open();
 
             var request = new CanData(9, 0x30, null);
+            var previews = 0;
+            port.PreviewCanFrameReceived += (_, e) => { if (e.Frame.Data.Length > 1 && e.Frame.Data[0] == 0x89 && e.Frame.Data[1] == request.SequenceNumber) previews++; };
             var answer = await Exchange(port, request, data => data.CommandId == 137 && data.SequenceNumber == request.SequenceNumber);
 
             Assert.Equal(new byte[] { 0x00, 0x07 }, answer.Data);
             Assert.Equal(0x30, answer.Sender);
+            Assert.Equal(1, previews);
         }
 
         [Fact]
