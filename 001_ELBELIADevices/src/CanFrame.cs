@@ -59,7 +59,7 @@ namespace ELBELIA.Devices
         ///   was first created by the platform and when control is finally handed over to this
         ///   library.
         /// </summary>
-        private static TimeSpan? _timeOffset;
+        private TimeSpan? _timeOffset;
 
         /// <summary>
         ///   Gets the time that has elapsed since this instance was created.
@@ -149,7 +149,7 @@ namespace ELBELIA.Devices
                     return 0;
                 }
                 byte count = EscapedPacket[5];
-                return count > SinglePacketDataSize ? SinglePacketDataSize : count;
+                return Math.Min(count > SinglePacketDataSize ? SinglePacketDataSize : count, EscapedPacket.Length - 6);
             }
         }
 
@@ -214,7 +214,7 @@ namespace ELBELIA.Devices
         /// </value>
         public ushort CRC
         {
-            get { return EndianAwareBitConverter.ToUInt16(EscapedPacket, EscapedPacket.Length - CrcLength, Endianness.Little); }
+            get { return EscapedPacket == null ? (ushort)0 : EndianAwareBitConverter.ToUInt16(EscapedPacket, EscapedPacket.Length - CrcLength, Endianness.Little); }
         }
 
         /// <summary>
@@ -479,12 +479,11 @@ namespace ELBELIA.Devices
         /// <returns>A <see cref="CanFrame" /> instance.</returns>
         public static CanFrame Create(byte[] canPacket, TimeSpan? offset = null)
         {
-            _timeOffset = offset;
             if (IsCanOpenPacket(canPacket))
             {
-                return new CanOpenFrame(canPacket);
+                return new CanOpenFrame(canPacket) { _timeOffset = offset };
             }
-            return new IsoCanFrame(canPacket);
+            return new IsoCanFrame(canPacket) { _timeOffset = offset };
         }
 
         /// <summary>

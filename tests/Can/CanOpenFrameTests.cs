@@ -1,3 +1,4 @@
+using System;
 using ELBELIA.Devices;
 using Xunit;
 
@@ -28,6 +29,18 @@ namespace Tests.Can
             // COB-ID 0x3C5 puts 0x1E in the high id byte, which is escaped on the wire.
             var escaped = (CanOpenFrame)CanFrame.Create(CanOpenFrame.ToCanOpenFrame(new Tpdo3RemoteRequest(0x45)).ToPacket());
             Assert.Equal((PacketType.Tpdo3, (byte)0x45, true), (escaped.PacketType, escaped.Sender, escaped.IsRemoteTransmissionRequest));
+        }
+
+        [Fact]
+        public void CorruptedFrameLogsAndEachFrameKeepsItsOwnAge()
+        {
+            // As read from the wire: DLC 8, but only three (escaped) data bytes before the end byte.
+            var corrupted = CanFrame.Create(Convert.FromHexString("1EC778018080081B1B1B1B1B1B1E"), TimeSpan.FromHours(1));
+            Assert.False(corrupted.IsValid);
+            Assert.Contains("(1B-1B-1B)", corrupted.ToString());
+
+            CanFrame.Create(corrupted.ToPacket());
+            Assert.True(corrupted.Elapsed >= TimeSpan.FromHours(1));
         }
     }
 }
