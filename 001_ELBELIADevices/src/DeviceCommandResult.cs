@@ -313,8 +313,10 @@ namespace ELBELIA.Devices {
                 // If this device result is part of a series of coupled device result such as with multiple command statements within modules, then
                 // we want to set all grouped sub-results to be in the same pending state.
                 if (value) {
-                    foreach (var associatedResult in this._associatedResult) {
-                        associatedResult.ErrorDecisionPending = true;
+                    lock (this._locker) {
+                        foreach (var associatedResult in this._associatedResult) {
+                            associatedResult.ErrorDecisionPending = true;
+                        }
                     }
                 }
             }
