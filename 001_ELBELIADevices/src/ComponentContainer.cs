@@ -1715,7 +1715,7 @@ namespace ELBELIA.Devices
                         if (args.Handled)
                         {
                             //Try one more time, this time without fail in the event it fails what the handler returned
-                            TrySetPropertyValue(propertyName, args.NewValue, true, diagnostic, out coerced);
+                            TrySetPropertyValue(propertyName, args.NewValue, false, diagnostic, out coerced);
                         }
                         else
                         {

@@ -62,6 +62,16 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void HandlerValueThatStillFailsIsReportedNotCoercedAgain()
+        {
+            _panel.Add<int>("Cycles", new NumericPropertyValueValidator(1, 10));
+            var raised = 0;
+            _panel.PreviewCoercion += (s, e) => { if (++raised > 5) throw new InvalidOperationException("coercion repeats"); e.Handled = true; e.NewValue = 99; };
+
+            Assert.Equal(0, Set("Cycles", 50));
+        }
+
+        [Fact]
         public void FormattersShowValuesAsTheOperatorReadsThem()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
