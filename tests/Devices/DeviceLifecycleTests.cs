@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
@@ -139,6 +140,24 @@ namespace Tests.Devices
             Assert.False(scale.IsDiagnosticsEnabled);
             Assert.False(scale.Hopper.Poller.PollingEnabled);
             Assert.Same(temperature, scale.Diagnostics.Single().PropertyGroups.Single().Properties.Single());
+        }
+
+        [Fact]
+        public async Task PollerStaysOneActiveLoopAcrossDisableAndEnable()
+        {
+            var polls = new List<DeviceCommandResult>();
+            var poller = new CommandDevicePropertyPoller(() => { var r = new DeviceCommandResult(0); lock (polls) polls.Add(r); return r; }, "Level") { Throttle = 1000 };
+
+            poller.Enable();
+            Assert.True(SpinWait.SpinUntil(() => polls.Count == 1, 5000));
+            poller.Disable();
+            poller.Enable();
+            await Task.Delay(300);
+            Assert.Single(polls);
+            polls[0].Complete(false);
+            Assert.False(SpinWait.SpinUntil(() => !poller.PollerActive, 200));
+            poller.Disable();
+            Assert.True(poller.WaitHandle.WaitOne(1000));
         }
     }
 }

@@ -100,7 +100,10 @@ namespace ELBELIA.Devices.DeviceProperties
 
                 InternalWaitHandle.Reset();
                 _pollingEnabled = true;
-                PollTheFunc(0);
+                if (!_pollingActive)
+                {
+                    PollTheFunc(0);
+                }
             }
         }
 
@@ -167,9 +170,6 @@ namespace ELBELIA.Devices.DeviceProperties
                         }
                     }
                 }
-                // ReSharper disable once InconsistentlySynchronizedField
-                _pollingActive = false;
-
             }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
         }
     }
