@@ -258,7 +258,7 @@ namespace ELBELIA.Devices
                 {
                     var signaled = false;
                     Task.Factory.StartNew(
-                        () => signaled = WaitHandle.WaitAll(_pollers.Select(p => p.WaitHandle).ToArray(), DiagnosticsWaitTimeout)).Wait();
+                        () => signaled = WaitHandle.WaitAll(_pollers.Select(p => p.WaitHandle).ToArray(), DiagnosticsWaitTimeout == 0 ? Timeout.Infinite : DiagnosticsWaitTimeout)).Wait();
                     if (!signaled)
                         HandleDiagnosticDisableTimeout();
                 }       

@@ -28,6 +28,7 @@ namespace Tests.Devices
             public readonly CommandDevicePropertyPoller Poller;
             public Exception QueryFailure;
             public int Saved;
+            public int DisableTimeouts;
             private double _reading;
 
             public Hopper()
@@ -41,6 +42,7 @@ namespace Tests.Devices
             }
 
             public void Power(bool on) => IsEnabled = on;
+            protected override void HandleDiagnosticDisableTimeout() => DisableTimeouts++;
             public override string ModuleName => "Hopper";
             public override string DisplayName => "Hopper";
             public override IDescriptionProvider DescriptionProvider => null;
@@ -125,6 +127,7 @@ namespace Tests.Devices
         public void DiagnosticIsPolledWhileDiagnosticsAreEnabled()
         {
             var scale = new Scale();
+            scale.Hopper.DiagnosticsWaitTimeout = 0;
             var temperature = scale.Hopper.Temperature;
             var changes = 0;
             scale.Hopper.DevicePropertyChanged += (s, e) => { if (ReferenceEquals(e.Property, temperature)) Interlocked.Increment(ref changes); };
@@ -139,6 +142,7 @@ namespace Tests.Devices
             Assert.True(changes >= 3);
             Assert.False(scale.IsDiagnosticsEnabled);
             Assert.False(scale.Hopper.Poller.PollingEnabled);
+            Assert.Equal(0, scale.Hopper.DisableTimeouts);
             Assert.Same(temperature, scale.Diagnostics.Single().PropertyGroups.Single().Properties.Single());
         }
 
