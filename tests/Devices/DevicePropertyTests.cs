@@ -62,6 +62,9 @@ namespace Tests.Devices
             Assert.Equal("75", level.DisplayValue);
             level.TrySetValue(150, true);
             Assert.Equal(100, level.Value);
+            level.PreviewCoercion += (s, e) => { e.Handled = true; e.NewValue = 42; };
+            level.TrySetValue(null, true);
+            Assert.Equal(42, level.Value);
 
             var error = Assert.Throws<ArgumentException>(() => gauge.GetProperty("Nope"));
             Assert.Contains("The device property 'Nope' is not registered with the container.", error.Message);

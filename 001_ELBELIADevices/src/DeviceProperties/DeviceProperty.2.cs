@@ -325,6 +325,7 @@ namespace ELBELIA.Devices.DeviceProperties
             }
 
             _dependencies.Add(dependency);
+            _lastDependencySort = -1;
         }
 
         /// <summary>
@@ -470,9 +471,9 @@ namespace ELBELIA.Devices.DeviceProperties
 
             if (value == null && Validator.ValueType.IsValueType)
             {
-                value = DefaultValue;
                 coerced = true;
                 RaisePreviewCoercion(coercionArgs);
+                value = coercionArgs.Handled ? coercionArgs.NewValue : DefaultValue;
             }
 
             try
@@ -509,7 +510,7 @@ namespace ELBELIA.Devices.DeviceProperties
             finally
             {
                 Coerced = coerced;
-                RawValue = value;
+                RawValue = coercionArgs.RawValue;
             }
         }
 
