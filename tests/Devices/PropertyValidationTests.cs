@@ -131,6 +131,8 @@ namespace Tests.Devices
             Assert.Equal(212.0, (double)temperature.ConvertToEnglish((object)100.0), 6);
             Assert.Equal(1500.0, DevicePropertyFormatter.ConvertBackToDeviceUnits(1.5, weight), 6);
             Assert.Equal("kg", DevicePropertyFormatter.ConvertToDisplayUnitsShort(weight));
+            Assert.Null(DevicePropertyFormattingModule.long_units(null));
+            Assert.Equal("Yes", DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(new YesNoBooleanFormatter(), null, true));
         }
     }
 }

@@ -97,6 +97,11 @@ namespace ELBELIA.Devices.DeviceProperties
 
         public static string ConvertToDisplayUnitsLong([NotNull] DevicePropertyUnits devicePropertyUnits)
         {
+            if (devicePropertyUnits == null)
+            {
+                return null;
+            }
+
             string retString;
             switch (DisplayUnits)
             {
@@ -185,6 +190,11 @@ namespace ELBELIA.Devices.DeviceProperties
                     default:
                         return value.ToString();
                 }
+            }
+
+            if (devicePropertyUnits == null)
+            {
+                devicePropertyUnits = new DevicePropertyUnits(Unit.None);
             }
 
             string retString;
