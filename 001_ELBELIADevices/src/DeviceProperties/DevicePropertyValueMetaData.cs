@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.DeviceProperties
         #region Public Properties
         public new T DefaultValue
         {
-            get { return (T)Convert.ChangeType(base.DefaultValue, typeof(T)); }
+            get { return base.DefaultValue == null ? default(T) : (T)Convert.ChangeType(base.DefaultValue, typeof(T)); }
         }
         #endregion
     }

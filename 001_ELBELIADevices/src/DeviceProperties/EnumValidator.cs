@@ -83,9 +83,7 @@ namespace ELBELIA.Devices.DeviceProperties
             if (value is string)
             {
                 T returnValue;
-                Enum.TryParse((string)value, out returnValue);
-
-                if (Enum.IsDefined(typeof(T), returnValue))
+                if (Enum.TryParse((string)value, out returnValue) && Enum.IsDefined(typeof(T), returnValue))
                 {
                     return returnValue;
                 }
