@@ -142,7 +142,14 @@ namespace ELBELIA.Devices
         public bool IsWarning
         {
             get => _innerArgs?._isWarning ?? _isWarning;
-            set => _isWarning = value;
+            set
+            {
+                if (_innerArgs != null)
+                {
+                    _innerArgs.IsWarning = value;
+                }
+                _isWarning = value;
+            }
         }
     }
 }
