@@ -29,10 +29,13 @@ namespace ELBELIA.Devices.DeviceProperties
 
         public void Dispose()
         {
-            foreach (var property in _properties)
+            lock (_gate)
             {
-                property.ValueReceived -= WhenValueIsReceived;
-                property.QueryError -= WhenQueryErrorOccurs;
+                foreach (var property in _properties)
+                {
+                    property.ValueReceived -= WhenValueIsReceived;
+                    property.QueryError -= WhenQueryErrorOccurs;
+                }
             }
         }
 
@@ -80,6 +83,8 @@ namespace ELBELIA.Devices.DeviceProperties
                 if (_properties.Contains(property))
                 {
                     _properties.Remove(property);
+                    property.ValueReceived -= WhenValueIsReceived;
+                    property.QueryError -= WhenQueryErrorOccurs;
                 }
 
                 if (_properties.Count == 0)
