@@ -258,7 +258,7 @@ namespace ELBELIA.Devices
                 {
                     var signaled = false;
                     Task.Factory.StartNew(
-                        () => signaled = WaitHandle.WaitAll(_pollers.Select(p => p.WaitHandle).ToArray(), DiagnosticsWaitTimeout)).Wait();
+                        () => signaled = WaitHandle.WaitAll(_pollers.Select(p => p.WaitHandle).ToArray(), DiagnosticsWaitTimeout == 0 ? Timeout.Infinite : DiagnosticsWaitTimeout)).Wait();
                     if (!signaled)
                         HandleDiagnosticDisableTimeout();
                 }       
@@ -1715,7 +1715,7 @@ namespace ELBELIA.Devices
                         if (args.Handled)
                         {
                             //Try one more time, this time without fail in the event it fails what the handler returned
-                            TrySetPropertyValue(propertyName, args.NewValue, true, diagnostic, out coerced);
+                            TrySetPropertyValue(propertyName, args.NewValue, false, diagnostic, out coerced);
                         }
                         else
                         {

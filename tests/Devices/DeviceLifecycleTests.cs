@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
@@ -27,6 +28,7 @@ namespace Tests.Devices
             public readonly CommandDevicePropertyPoller Poller;
             public Exception QueryFailure;
             public int Saved;
+            public int DisableTimeouts;
             private double _reading;
 
             public Hopper()
@@ -40,6 +42,7 @@ namespace Tests.Devices
             }
 
             public void Power(bool on) => IsEnabled = on;
+            protected override void HandleDiagnosticDisableTimeout() => DisableTimeouts++;
             public override string ModuleName => "Hopper";
             public override string DisplayName => "Hopper";
             public override IDescriptionProvider DescriptionProvider => null;
@@ -124,6 +127,7 @@ namespace Tests.Devices
         public void DiagnosticIsPolledWhileDiagnosticsAreEnabled()
         {
             var scale = new Scale();
+            scale.Hopper.DiagnosticsWaitTimeout = 0;
             var temperature = scale.Hopper.Temperature;
             var changes = 0;
             scale.Hopper.DevicePropertyChanged += (s, e) => { if (ReferenceEquals(e.Property, temperature)) Interlocked.Increment(ref changes); };
@@ -138,7 +142,26 @@ namespace Tests.Devices
             Assert.True(changes >= 3);
             Assert.False(scale.IsDiagnosticsEnabled);
             Assert.False(scale.Hopper.Poller.PollingEnabled);
+            Assert.Equal(0, scale.Hopper.DisableTimeouts);
             Assert.Same(temperature, scale.Diagnostics.Single().PropertyGroups.Single().Properties.Single());
+        }
+
+        [Fact]
+        public async Task PollerStaysOneActiveLoopAcrossDisableAndEnable()
+        {
+            var polls = new List<DeviceCommandResult>();
+            var poller = new CommandDevicePropertyPoller(() => { var r = new DeviceCommandResult(0); lock (polls) polls.Add(r); return r; }, "Level") { Throttle = 1000 };
+
+            poller.Enable();
+            Assert.True(SpinWait.SpinUntil(() => polls.Count == 1, 5000));
+            poller.Disable();
+            poller.Enable();
+            await Task.Delay(300);
+            Assert.Single(polls);
+            polls[0].Complete(false);
+            Assert.False(SpinWait.SpinUntil(() => !poller.PollerActive, 200));
+            poller.Disable();
+            Assert.True(poller.WaitHandle.WaitOne(1000));
         }
     }
 }

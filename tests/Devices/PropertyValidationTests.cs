@@ -62,6 +62,16 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void HandlerValueThatStillFailsIsReportedNotCoercedAgain()
+        {
+            _panel.Add<int>("Cycles", new NumericPropertyValueValidator(1, 10));
+            var raised = 0;
+            _panel.PreviewCoercion += (s, e) => { if (++raised > 5) throw new InvalidOperationException("coercion repeats"); e.Handled = true; e.NewValue = 99; };
+
+            Assert.Equal(0, Set("Cycles", 50));
+        }
+
+        [Fact]
         public void FormattersShowValuesAsTheOperatorReadsThem()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -121,6 +131,8 @@ namespace Tests.Devices
             Assert.Equal(212.0, (double)temperature.ConvertToEnglish((object)100.0), 6);
             Assert.Equal(1500.0, DevicePropertyFormatter.ConvertBackToDeviceUnits(1.5, weight), 6);
             Assert.Equal("kg", DevicePropertyFormatter.ConvertToDisplayUnitsShort(weight));
+            Assert.Null(DevicePropertyFormattingModule.long_units(null));
+            Assert.Equal("Yes", DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(new YesNoBooleanFormatter(), null, true));
         }
     }
 }
