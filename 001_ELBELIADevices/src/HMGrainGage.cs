@@ -501,22 +501,22 @@ namespace ELBELIA.Devices
                     return;
 
                 var moistureBySubSample = subSampleAggregator.GetSubSampleMoistureData(observer, cycleNumber, subSampleAggregator.CurrentSubSample);
-                if(moistureBySubSample == null || moistureBySubSample.Value == null)
+                if(MoistureEnabled && (moistureBySubSample == null || moistureBySubSample.Value == null))
                 {
                     Logger.DebugFormatted("Moisture sub-sample data has not yet been received.");
                     return;
                 }
 
                 var testWeightBySubSample = subSampleAggregator.GetSubSampleTestWeightData(observer, cycleNumber, subSampleAggregator.CurrentSubSample);
-                if(testWeightBySubSample == null || testWeightBySubSample.Value == null)
+                if(TestWeightEnabled && (testWeightBySubSample == null || testWeightBySubSample.Value == null))
                 {
                     Logger.DebugFormatted("Test weight sub-cycle data has not yet been received but weight {0} and moisture {1} had been", weight, moistureBySubSample);
                     return;
                 }
 
                 _lastSubSampleDataNotified = subSampleAggregator.CurrentSubSample;
-                GrainGageCycleData cycleData = new GrainGageCycleData(weight.Data, moistureBySubSample.Data,
-                                                                      testWeightBySubSample.Data, observer, isFlush,
+                GrainGageCycleData cycleData = new GrainGageCycleData(weight.Data, moistureBySubSample?.Data,
+                                                                      testWeightBySubSample?.Data, observer, isFlush,
                                                                       GrainGageDataType.SubCycle, subSampleAggregator.CurrentSubSample);
                 Logger.DebugFormatted("Notifying sub-cycle data received for cycle {0} sub-cycle {1}", cycleNumber, subSampleAggregator.CurrentSubSample);
                 NotifyAttachmentsDataReceived(cycleData);
@@ -538,10 +538,10 @@ namespace ELBELIA.Devices
                 if (!GrainMeasurementAggregator.HasWeight(observer, cycleNumber))
                     return false;
 
-                if (!GrainMeasurementAggregator.HasMoisture(observer, cycleNumber))
+                if (MoistureEnabled && !GrainMeasurementAggregator.HasMoisture(observer, cycleNumber))
                     return false;
 
-                if(!GrainMeasurementAggregator.HasTestWeight(observer, cycleNumber))
+                if(TestWeightEnabled && !GrainMeasurementAggregator.HasTestWeight(observer, cycleNumber))
                 {
                     Logger.Debug("Test weight data for cycle has not yet be retrieved");
                     return false;
@@ -549,13 +549,13 @@ namespace ELBELIA.Devices
 
                 var weight = GrainMeasurementAggregator.GetWeightData(observer, cycleNumber);
                 var moisture = GrainMeasurementAggregator.GetMoistureData(observer, cycleNumber);
-                if (moisture == null || moisture.Value == null)
+                if (MoistureEnabled && (moisture == null || moisture.Value == null))
                     return false;
                 var testWeight = GrainMeasurementAggregator.GetTestWeightData(observer, cycleNumber);
-                if (testWeight == null || testWeight.Value == null)
+                if (TestWeightEnabled && (testWeight == null || testWeight.Value == null))
                     return false;
                 
-                GrainGageCycleData cycleData = new GrainGageCycleData(weight.Data, moisture.Data, testWeight.Data,  observer, isFlush, GrainGageDataType.Cycle, cycleNumber);
+                GrainGageCycleData cycleData = new GrainGageCycleData(weight.Data, moisture?.Data, testWeight?.Data,  observer, isFlush, GrainGageDataType.Cycle, cycleNumber);
                 Logger.DebugFormatted("Notifying cycle data received for cycle {0}", cycleNumber);
                 NotifyAttachmentsDataReceived(cycleData);
                 _lastCycleDataNotified = cycleNumber;

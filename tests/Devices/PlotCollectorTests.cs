@@ -72,7 +72,7 @@ namespace Tests.Devices
 
         public class Gage : HMGrainGage
         {
-            private readonly DeviceProperty<double> _weight, _moisture, _testWeight, _cycleTime;
+            private readonly DeviceProperty<double> _weight, _moisture, _testWeight, _cycleTime, _remaining;
 
             public Gage() : base(new DeviceScriptRunner("Gage"), new DeviceDebugLogger())
             {
@@ -80,6 +80,8 @@ namespace Tests.Devices
                 _moisture = Source("Moisture");
                 _testWeight = Source("TestWeight");
                 _cycleTime = Source("CycleTime");
+                _remaining = Source("Remaining");
+                _weight.AsDependency(_testWeight);
                 ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Measure(1000.0, 13.0, 76.0)");
                 ScriptRunner.LoadDeviceScript(DeviceScriptType.Tare, "device.Tares += 1");
             }
@@ -104,8 +106,15 @@ namespace Tests.Devices
             protected override IGrainMeasurementAggregator GetGrainMeasurementAggregator(DevicePropertyUnits weightUnits, Dictionary<string, IDeviceProperty> weightDependencies,
                 DevicePropertyUnits moistureUnits, Dictionary<string, IDeviceProperty> moistureDependencies,
                 DevicePropertyUnits testWeightUnits, Dictionary<string, IDeviceProperty> testWeightDependencies) => SubSamples
-                ? new SubSampleGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies, 0, "Weight", _cycleTime, null)
+                ? new SubSampleGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies, 0, "Weight", _cycleTime, _remaining)
                 : base.GetGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies);
+
+            // A sub-sampling gage reports each weight as the first sub-sample of its cycle.
+            protected override void SetWeightCycleData(DevicePropertyValueReceivedEventArgs e, int observer, int cycleNumber)
+            {
+                (GrainMeasurementAggregator as SubSampleGrainMeasurementAggregator)?.SetWeightSubSampleData(e, observer, 1, cycleNumber);
+                base.SetWeightCycleData(e, observer, cycleNumber);
+            }
 
             protected override void Cycle(CollectionMode mode) => QueueScript(CycleScriptType.Plot, CurrentObserver);
             public override IDataSourceProperty WeightDataSource => _weight;
@@ -210,6 +219,27 @@ namespace Tests.Devices
             gage.StopCollection();
 
             Assert.Contains("Plot 5 20 72", recorder.Data.Select(d => $"{d.DataType} {d.Weight} {d.Moisture} {d.TestWeight}"));
+        }
+
+        [Theory]
+        [InlineData(false, "Moisture", "Cycle 5, Plot 5")]
+        [InlineData(false, "TestWeight", "Cycle 5, Plot 5")]
+        [InlineData(true, "Moisture", "Cycle 5, Plot 5, SubCycle 5")]
+        public void ReadingsOfADisabledSourceAreNotAwaited(bool subSamples, string disabled, string expected)
+        {
+            using var gage = new Gage { SubSamples = subSamples };
+            var recorder = new Recorder();
+            gage.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Report(5.0, 20.0, 72.0)");
+            gage.AttachAttachment(recorder);
+            gage.Enable();
+            (disabled == "Moisture" ? gage.MoistureDataSource : gage.TestWeightDataSource).IsEnabled = false;
+
+            gage.StartCollection();
+            gage.Cycle();
+            Assert.True(recorder.PlotDone.Wait(5000));
+            gage.StopCollection();
+
+            Assert.Equal(expected, string.Join(", ", recorder.Data.Select(d => $"{d.DataType} {d.Weight}").OrderBy(s => s)));
         }
     }
 }
