@@ -525,12 +525,13 @@ namespace ELBELIA.Devices
 
             var cancelArgs = new CancelEventArgs();
             PreviewCountdownTimerStarted?.Invoke(this, cancelArgs);
-            _countdownStarted = true;
 
             if (cancelArgs.Cancel)
             {
                 return;
             }
+
+            _countdownStarted = true;
 
             NotifyAttachmentsOfEnterPress();
             NotifyCountdownTimerStarted(CollectionMode);
@@ -998,10 +999,11 @@ namespace ELBELIA.Devices
                     // on abort, clear script runner, stop collection, plot completed on every observer
                     if (e.Abort)
                     {
+                        var remaining = _observerCycleCountMap.ToList();
                         ScriptRunner.Suspend();
                         StopCollection();
 
-                        foreach (var kvp in _observerCycleCountMap)
+                        foreach (var kvp in remaining)
                         {
                             OnPlotCompleted(kvp.Key, kvp.Value);
                         }

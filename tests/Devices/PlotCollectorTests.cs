@@ -180,6 +180,26 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void AnAbortedScriptCompletesThePlotsOfTheOtherObserversToo()
+        {
+            using var harvester = new Harvester();
+            var completed = new ConcurrentQueue<int>();
+            harvester.ScriptRunner.LoadCycleScript(CycleScriptType.Strip, 2, "import sys\nsys.exit(3)");
+            harvester.PlotCompleted += (s, e) => completed.Enqueue(e.Observer);
+            harvester.ErrorOccurred += (s, e) => e.Abort = true;
+            harvester.Enable();
+            harvester.CollectionMode = CollectionMode.Strip;
+
+            harvester.StartCollection();
+            harvester.Cycle();
+            harvester.ScriptRunner.QueueCycleScript(CycleScriptType.Strip, 2);
+
+            Assert.True(SpinWait.SpinUntil(() => completed.Count == 2, 5000));
+            Assert.Equal(new[] { 2, 1 }, completed);
+            Assert.False(harvester.CollectionEnabled);
+        }
+
+        [Fact]
         public void GrainGagePassesCycleAndPlotDataToItsAttachments()
         {
             using var gage = new Gage();
