@@ -80,9 +80,8 @@ namespace ELBELIA.Devices
 
         public override int GetHashCode()
         {
-            var result = (Moisture * 397).GetHashCode();
-            result ^= (Voltage).GetHashCode();
-            return result;
+            // Equals allows a tolerance, so points that are equal must share one hash code.
+            return 0;
         }
 
         public override string ToString()

@@ -136,7 +136,7 @@ namespace ELBELIA.Devices
                 average = values.Average();
             }
 
-            return new GrainGagePlotValue(average, plotValues.First().Units);
+            return new GrainGagePlotValue(average, plotValues.FirstOrDefault()?.Units);
         }
 
         public GrainGageCycleValue GetMoistureData(int observer, int cycle)
@@ -172,6 +172,8 @@ namespace ELBELIA.Devices
         {
             var gGagePlotValues = _grainMeasurementAggregators.Where(aggregator => aggregator.Key.Item1 == observer && aggregator.Key.Item2 == cycle).Select(
                 aggregator => func.Invoke(aggregator.Value).Invoke(observer, 0)).ToList();
+            if (!gGagePlotValues.Any())
+                return null;
             var values = gGagePlotValues.Where(v => v.Data != null).Select(v => (double) v.Data).ToList();
 
             var average = (double) 0;
@@ -361,7 +363,8 @@ namespace ELBELIA.Devices
             var Values = _grainMeasurementAggregators.Where(aggregator => aggregator.Key.Item1 == observer).Select(
                 aggregator => aggregator.Value.GetAverageDependencyValue(observer, flushCount, property)).ToList();
 
-            return new GrainGageCycleValue(Values.Where(v => v.Data != null).Select(v => (double) v.Data).Average(), Values.First().Units, null);
+            var average = Values.Select(v => v.Data).Average();
+            return average == null ? null : new GrainGageCycleValue(average.Value, Values.First().Units, null);
         }
     }
 }

@@ -46,6 +46,24 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void SubSampleAggregatorAnswersEmptyWhereNoDataIsHeld()
+        {
+            var none = new Dictionary<string, IDeviceProperty>();
+            var aggregator = new SubSampleGrainMeasurementAggregator(GrainGageDataUnits.WeightDataSourceUnits, none,
+                GrainGageDataUnits.MoistureDataSourceUnits, none, GrainGageDataUnits.TestWeightDataSourceUnits, none, 0, "Weight", null, null);
+            var weight = new DeviceProperty("Weight", "Weight", null, new DecimalPropertyValueValidator(0, 100, 1), null, null);
+            Assert.Null(aggregator.GetAverageTestWeight(Observer.Single, 0).Data);
+            Assert.Null(aggregator.GetSubSampleDependencyPropertyAverage(Observer.Single, 0, weight));
+
+            aggregator.SetMoistureData(12.0, Observer.Single, 1, null);
+            Assert.Null(aggregator.GetSubSampleDependencyPropertyAverage(Observer.Single, 0, weight));
+            Assert.Null(aggregator.GetTestWeightData(Observer.Single, 2));
+
+            aggregator.Reset(Observer.Single);
+            Assert.Null(aggregator.GetAverageMoisture(Observer.Single, 0).Data);
+        }
+
+        [Fact]
         public void MoistureCurvesAreBuiltValidatedAndCompared()
         {
             var linear = MoistureCurve.CreateNewLinearCurve("Wheat", 20, 2.4, 1.6, 22, 12);
@@ -68,6 +86,7 @@ namespace Tests.Devices
             Assert.False(MoistureCurve.AreSame(standard, copy));
             Assert.Equal("Moisture curve points are not in incrementing order", MoistureCurve.GetErrorMessage(copy));
             Assert.Equal("Insufficient curve points", MoistureCurve.GetErrorMessage(new MoistureCurve("Empty", 20)));
+            Assert.Single(new HashSet<MoisturePoint> { new MoisturePoint(12.0, 1.6), new MoisturePoint(12.0001, 1.6) });
         }
 
         [Fact]
