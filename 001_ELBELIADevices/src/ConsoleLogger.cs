@@ -85,7 +85,7 @@ namespace ELBELIA.Devices
 		/// <param name="messageParameters">An object providing parameters for formatting directives in the message.</param>
 		public void DebugFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
 		{
-			Console.WriteLine(DebugPrefix + messageFormat, messageParameters);
+			Console.WriteLine(string.Format(formatProvider, DebugPrefix + messageFormat, messageParameters));
 		}
 
 		/// <summary>
@@ -126,7 +126,7 @@ namespace ELBELIA.Devices
 		/// <param name="messageParameters">An object providing parameters for formatting directives in the message.</param>
 		public void ErrorFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
 		{
-			Console.WriteLine(ErrorPrefix + messageFormat, messageParameters);
+			Console.WriteLine(string.Format(formatProvider, ErrorPrefix + messageFormat, messageParameters));
 		}
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace ELBELIA.Devices
 		/// <param name="messageParameters">An object providing parameters for formatting directives in the message.</param>
 		public void FatalFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
 		{
-			Console.WriteLine(FatalPrefix + messageFormat, messageParameters);
+			Console.WriteLine(string.Format(formatProvider, FatalPrefix + messageFormat, messageParameters));
 		}
 
 		/// <summary>
@@ -208,7 +208,7 @@ namespace ELBELIA.Devices
 		/// <param name="messageParameters">An object providing parameters for formatting directives in the message.</param>
 		public void InfoFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
 		{
-			Console.WriteLine(InfoPrefix + messageFormat, messageParameters);
+			Console.WriteLine(string.Format(formatProvider, InfoPrefix + messageFormat, messageParameters));
 		}
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace ELBELIA.Devices
 		/// <param name="messageParameters">An object providing parameters for formatting directives in the message.</param>
 		public void WarnFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
 		{
-			Console.WriteLine(WarnPrefix + messageFormat, messageParameters);
+			Console.WriteLine(string.Format(formatProvider, WarnPrefix + messageFormat, messageParameters));
 		}
 
 		/// <summary>

@@ -91,12 +91,15 @@ namespace ELBELIA.Devices
 
         public int GetTotalCycleCount(int observer)
         {
-            if (!_weightData.ContainsKey(observer))
+            lock (_lock)
             {
-                return 0;
-            }
+                if (!_weightData.ContainsKey(observer))
+                {
+                    return 0;
+                }
 
-            return _weightData[observer].Values.Count;
+                return _weightData[observer].Values.Count;
+            }
         }
 
         public GrainGageCycleValue GetWeightData(int observer, int cycle)
@@ -202,21 +205,33 @@ namespace ELBELIA.Devices
         }
         public bool HasMoisture(int observer, int cycleNumber)
         {
-            return HasDataForObserver(observer, cycleNumber, _moistureData);
+            lock (_lock)
+            {
+                return HasDataForObserver(observer, cycleNumber, _moistureData);
+            }
         }
         public bool HasTestWeight(int observer, int cycleNumber)
         {
-            return HasDataForObserver(observer, cycleNumber, _testWeightData);
+            lock (_lock)
+            {
+                return HasDataForObserver(observer, cycleNumber, _testWeightData);
+            }
         }
         public bool HasWeight(int observer, int cycleNumber)
         {
-            return HasDataForObserver(observer, cycleNumber, _weightData);
+            lock (_lock)
+            {
+                return HasDataForObserver(observer, cycleNumber, _weightData);
+            }
         }
         
         public int GetLastCycleNumber(int observer)
         {
-            return Math.Max(Math.Max(GetMaxCycle(observer, _weightData), GetMaxCycle(observer, _moistureData)),
-                GetMaxCycle(observer, _testWeightData));
+            lock (_lock)
+            {
+                return Math.Max(Math.Max(GetMaxCycle(observer, _weightData), GetMaxCycle(observer, _moistureData)),
+                    GetMaxCycle(observer, _testWeightData));
+            }
         }
 
         private int GetMaxCycle(int observer, Dictionary<int, Dictionary<int, GrainGageCycleValue>> cycleData)

@@ -63,12 +63,16 @@ namespace ELBELIA.Devices
 		{
 			var prevCulture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			try
+			{
+				_logger.Debug("Starting Device Change listener" + Environment.NewLine + _eventWatcher.Query.QueryString);
 
-			_logger.Debug("Starting Device Change listener" + Environment.NewLine + _eventWatcher.Query.QueryString);
-
-			_eventWatcher.Start();
-
-			Thread.CurrentThread.CurrentCulture = prevCulture;
+				_eventWatcher.Start();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = prevCulture;
+			}
 		}
 
 		/// <summary>
