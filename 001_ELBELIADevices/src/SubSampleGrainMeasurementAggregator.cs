@@ -292,6 +292,8 @@ namespace ELBELIA.Devices
             if (testWeight == null)
                 return null;
             var weight = measurementAggregator.GetWeightData(observer, currentSubSample);
+            if (weight == null)
+                return null;
 
             foreach (var dependency in testWeight.DependencyValues)
             {

@@ -261,5 +261,27 @@ namespace Tests.Devices
 
             Assert.Equal(expected, string.Join(", ", recorder.Data.Select(d => $"{d.DataType} {d.Weight}").OrderBy(s => s)));
         }
+
+        [Fact]
+        public void ATestWeightReadBeforeItsSubSampleWeightWaitsForTheWeight()
+        {
+            using var gage = new Gage { SubSamples = true };
+            var recorder = new Recorder();
+            gage.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single,
+                "device.TestWeightDataSource.SetValue(72.0)\ndevice.MoistureDataSource.SetValue(20.0)\ndevice.WeightDataSource.SetValue(5.0)");
+            gage.AttachAttachment(recorder);
+            gage.Enable();
+
+            gage.StartCollection();
+            for (var plot = 0; plot < 2; plot++)
+            {
+                recorder.PlotDone.Reset();
+                gage.Cycle();
+                Assert.True(recorder.PlotDone.Wait(5000));
+            }
+            gage.StopCollection();
+
+            Assert.Equal(2, recorder.Data.Count(d => d.DataType == GrainGageDataType.SubCycle));
+        }
     }
 }
