@@ -72,7 +72,7 @@ namespace Tests.Devices
 
         public class Gage : HMGrainGage
         {
-            private readonly DeviceProperty<double> _weight, _moisture, _testWeight, _cycleTime;
+            private readonly DeviceProperty<double> _weight, _moisture, _testWeight, _cycleTime, _remaining;
 
             public Gage() : base(new DeviceScriptRunner("Gage"), new DeviceDebugLogger())
             {
@@ -80,6 +80,8 @@ namespace Tests.Devices
                 _moisture = Source("Moisture");
                 _testWeight = Source("TestWeight");
                 _cycleTime = Source("CycleTime");
+                _remaining = Source("Remaining");
+                _weight.AsDependency(_testWeight);
                 ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Measure(1000.0, 13.0, 76.0)");
                 ScriptRunner.LoadDeviceScript(DeviceScriptType.Tare, "device.Tares += 1");
             }
@@ -104,8 +106,15 @@ namespace Tests.Devices
             protected override IGrainMeasurementAggregator GetGrainMeasurementAggregator(DevicePropertyUnits weightUnits, Dictionary<string, IDeviceProperty> weightDependencies,
                 DevicePropertyUnits moistureUnits, Dictionary<string, IDeviceProperty> moistureDependencies,
                 DevicePropertyUnits testWeightUnits, Dictionary<string, IDeviceProperty> testWeightDependencies) => SubSamples
-                ? new SubSampleGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies, 0, "Weight", _cycleTime, null)
+                ? new SubSampleGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies, 0, "Weight", _cycleTime, _remaining)
                 : base.GetGrainMeasurementAggregator(weightUnits, weightDependencies, moistureUnits, moistureDependencies, testWeightUnits, testWeightDependencies);
+
+            // A sub-sampling gage reports each weight as the first sub-sample of its cycle.
+            protected override void SetWeightCycleData(DevicePropertyValueReceivedEventArgs e, int observer, int cycleNumber)
+            {
+                (GrainMeasurementAggregator as SubSampleGrainMeasurementAggregator)?.SetWeightSubSampleData(e, observer, 1, cycleNumber);
+                base.SetWeightCycleData(e, observer, cycleNumber);
+            }
 
             protected override void Cycle(CollectionMode mode) => QueueScript(CycleScriptType.Plot, CurrentObserver);
             public override IDataSourceProperty WeightDataSource => _weight;
@@ -171,6 +180,26 @@ namespace Tests.Devices
         }
 
         [Fact]
+        public void AnAbortedScriptCompletesThePlotsOfTheOtherObserversToo()
+        {
+            using var harvester = new Harvester();
+            var completed = new ConcurrentQueue<int>();
+            harvester.ScriptRunner.LoadCycleScript(CycleScriptType.Strip, 2, "import sys\nsys.exit(3)");
+            harvester.PlotCompleted += (s, e) => completed.Enqueue(e.Observer);
+            harvester.ErrorOccurred += (s, e) => e.Abort = true;
+            harvester.Enable();
+            harvester.CollectionMode = CollectionMode.Strip;
+
+            harvester.StartCollection();
+            harvester.Cycle();
+            harvester.ScriptRunner.QueueCycleScript(CycleScriptType.Strip, 2);
+
+            Assert.True(SpinWait.SpinUntil(() => completed.Count == 2, 5000));
+            Assert.Equal(new[] { 2, 1 }, completed);
+            Assert.False(harvester.CollectionEnabled);
+        }
+
+        [Fact]
         public void GrainGagePassesCycleAndPlotDataToItsAttachments()
         {
             using var gage = new Gage();
@@ -210,6 +239,49 @@ namespace Tests.Devices
             gage.StopCollection();
 
             Assert.Contains("Plot 5 20 72", recorder.Data.Select(d => $"{d.DataType} {d.Weight} {d.Moisture} {d.TestWeight}"));
+        }
+
+        [Theory]
+        [InlineData(false, "Moisture", "Cycle 5, Plot 5")]
+        [InlineData(false, "TestWeight", "Cycle 5, Plot 5")]
+        [InlineData(true, "Moisture", "Cycle 5, Plot 5, SubCycle 5")]
+        public void ReadingsOfADisabledSourceAreNotAwaited(bool subSamples, string disabled, string expected)
+        {
+            using var gage = new Gage { SubSamples = subSamples };
+            var recorder = new Recorder();
+            gage.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single, "device.Report(5.0, 20.0, 72.0)");
+            gage.AttachAttachment(recorder);
+            gage.Enable();
+            (disabled == "Moisture" ? gage.MoistureDataSource : gage.TestWeightDataSource).IsEnabled = false;
+
+            gage.StartCollection();
+            gage.Cycle();
+            Assert.True(recorder.PlotDone.Wait(5000));
+            gage.StopCollection();
+
+            Assert.Equal(expected, string.Join(", ", recorder.Data.Select(d => $"{d.DataType} {d.Weight}").OrderBy(s => s)));
+        }
+
+        [Fact]
+        public void ATestWeightReadBeforeItsSubSampleWeightWaitsForTheWeight()
+        {
+            using var gage = new Gage { SubSamples = true };
+            var recorder = new Recorder();
+            gage.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, Observer.Single,
+                "device.TestWeightDataSource.SetValue(72.0)\ndevice.MoistureDataSource.SetValue(20.0)\ndevice.WeightDataSource.SetValue(5.0)");
+            gage.AttachAttachment(recorder);
+            gage.Enable();
+
+            gage.StartCollection();
+            for (var plot = 0; plot < 2; plot++)
+            {
+                recorder.PlotDone.Reset();
+                gage.Cycle();
+                Assert.True(recorder.PlotDone.Wait(5000));
+            }
+            gage.StopCollection();
+
+            Assert.Equal(2, recorder.Data.Count(d => d.DataType == GrainGageDataType.SubCycle));
         }
     }
 }
