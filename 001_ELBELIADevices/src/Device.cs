@@ -318,7 +318,7 @@ namespace ELBELIA.Devices
                 {
                     Logger.Info("Waiting for pollers to finish.");
                     Task.Factory.StartNew(() =>
-                        signaled = WaitHandle.WaitAll(waitHandles, DiagnosticsWaitTimeout),
+                        signaled = WaitHandle.WaitAll(waitHandles, DiagnosticsWaitTimeout == 0 ? Timeout.Infinite : DiagnosticsWaitTimeout),
                         CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default).Wait();
 
                     if (!signaled)
