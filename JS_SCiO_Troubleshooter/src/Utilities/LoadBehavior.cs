@@ -5,11 +5,11 @@ namespace JS_SCiO_Troubleshooter.Utilities
 {
     public static class LoadBehavior
     {
-        public static readonly DependencyProperty OnLoadedProperty = DependencyProperty.RegisterAttached("OnLoadedCommand", typeof(ICommand), typeof(LoadBehavior), new PropertyMetadata(OnLoadedCommandPropertyChangedCallback));
+        public static readonly DependencyProperty OnLoadedCommandProperty = DependencyProperty.RegisterAttached("OnLoadedCommand", typeof(ICommand), typeof(LoadBehavior), new PropertyMetadata(OnLoadedCommandPropertyChangedCallback));
 
-        public static ICommand GetOnLoadedCommand(FrameworkElement element) => (ICommand)element.GetValue(OnLoadedProperty);
+        public static ICommand GetOnLoadedCommand(FrameworkElement element) => (ICommand)element.GetValue(OnLoadedCommandProperty);
 
-        public static void SetOnLoadedCommand(this FrameworkElement element, ICommand command) => element.SetValue(OnLoadedProperty, command);
+        public static void SetOnLoadedCommand(this FrameworkElement element, ICommand command) => element.SetValue(OnLoadedCommandProperty, command);
 
         private static void OnLoadedCommandPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs eventArguments)
         {
