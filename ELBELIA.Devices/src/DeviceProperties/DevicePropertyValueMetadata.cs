@@ -86,8 +86,8 @@ namespace ELBELIA.Devices.DeviceProperties
         {
         }
 
-        public DevicePropertyValueMetadata(DevicePropertyUnits queryValueAction)
-            : this(null, null, null, queryValueAction)
+        public DevicePropertyValueMetadata(DevicePropertyUnits devicePropertyUnits)
+            : this(null, null, null, devicePropertyUnits)
         {
         }
         #endregion
