@@ -107,7 +107,7 @@ namespace ELBELIA.Devices.DeviceProperties
             var preDigits = fixedValue.Count(char.IsDigit);
 
             // get number of digits in full string
-            var c = toReturn.Count(char.IsDigit);
+            var totalDigits = toReturn.Count(char.IsDigit);
 
             // get number we're trying to show
             var targetDigits = significantFigures;
@@ -120,15 +120,15 @@ namespace ELBELIA.Devices.DeviceProperties
             // Check for a decimal point already in output
             var decimalExists = toReturn.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
-            if (c < targetDigits && ShowTrailingZeroes)
+            if (totalDigits < targetDigits && ShowTrailingZeroes)
             {
                 // How many decimal places do we need to show?
-                var diff = targetDigits - c;
+                var diff = targetDigits - totalDigits;
 
                 for (var i = 0; i < diff; i++)
                 {
                     // Check for when we are trying to add big numbers and we need to recognize decimal point
-                    if (!decimalExists && (c + i) == preDigits)
+                    if (!decimalExists && (totalDigits + i) == preDigits)
                     {
                         toReturn += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
                     }
