@@ -17,8 +17,8 @@ namespace ELBELIA.Devices.DeviceProperties
 
         public string GetValueAsString(object value, Units units)
         {
-            string o = value as string;
-            return o ?? Convert.ToString(value);
+            string stringValue = value as string;
+            return stringValue ?? Convert.ToString(value);
         }
 
         #endregion
