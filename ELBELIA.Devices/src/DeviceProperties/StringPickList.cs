@@ -15,7 +15,7 @@ namespace ELBELIA.Devices.DeviceProperties
 
         public override string GetValueAsString(object value, Units unit)
         {
-            return (value != null ? value.ToString() : null) ?? string.Empty;
+            return value?.ToString() ?? string.Empty;
         }
 
         public override object GetValueFromString(string value)
