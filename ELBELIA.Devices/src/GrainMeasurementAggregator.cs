@@ -295,7 +295,7 @@ namespace ELBELIA.Devices
             {
                 if (observerData.ContainsKey(cycleNumber))
                 {
-                    var gggcv = observerData[cycleNumber];
+                    var cycleValue = observerData[cycleNumber];
 
                     // for average calculations, we do not count the cycle if the minimum weight requirement is not met.
                     if (!MinimumWeightSatisfied(observer, cycleNumber))
@@ -306,7 +306,7 @@ namespace ELBELIA.Devices
                     
                     if (dependencyPropertyName != null)
                     {
-                        foreach (var dependencyValue in gggcv.DependencyValues)
+                        foreach (var dependencyValue in cycleValue.DependencyValues)
                         {
                             if (dependencyValue.Key.Name != dependencyPropertyName)
                             {
@@ -332,13 +332,13 @@ namespace ELBELIA.Devices
                     {
                         if (sum == null)
                         {
-                            sum = gggcv.Data;
+                            sum = cycleValue.Data;
                         }
                         else
                         {
                             unchecked
                             {
-                                sum += gggcv.Data;
+                                sum += cycleValue.Data;
                             }
                         }
                     }
