@@ -201,9 +201,9 @@ namespace ELBELIA.Devices
 			};
 			bool isSingle = identifier.PduFormat == PROP_A_PDU_FORMAT;
 			byte[] identifierBytes = identifier.ToByteArray();
-			var packet = new List<byte> { 0x1E };
+			var packet = new List<byte> { Stx };
 			packet.AddRange(identifierBytes);
-			packet.Add(0x80);
+			packet.Add(FrameFormat);
 
 			int dataLengthPosition = packet.Count;
 			if (data.Data == null || data.Data.Length == 0)
@@ -241,7 +241,7 @@ namespace ELBELIA.Devices
 					packet[dataLengthPosition] = singlePopulatedBytes;
 				}
 				packet.AddRange(GenerateCrc(packet));
-				packet.Add(0x1E);
+				packet.Add(Etx);
 				return new CanFrame[] { new IsoCanFrame(packet.ToArray()) };
 			}
 
@@ -288,7 +288,7 @@ namespace ELBELIA.Devices
 					currentFrame[dataLengthPosition] = numPopulatedBytes;
 				}
 				currentFrame.AddRange(GenerateCrc(currentFrame));
-				currentFrame.Add(0x1E);
+				currentFrame.Add(Etx);
 				framesToReturn[count] = new IsoCanFrame(currentFrame.ToArray());
 			}
 			return framesToReturn;
@@ -314,9 +314,9 @@ namespace ELBELIA.Devices
 				PduFormat = pduFormat
 			};
 			byte[] identifierBytes = identifier.ToByteArray();
-			var packet = new List<byte> { 0x1E };
+			var packet = new List<byte> { Stx };
 			packet.AddRange(identifierBytes);
-			packet.Add(0x80);
+			packet.Add(FrameFormat);
 			packet.Add(8);
 			for (int count = 0; count < 8; count++)
 			{
@@ -330,7 +330,7 @@ namespace ELBELIA.Devices
 				}
 			}
 			packet.AddRange(GenerateCrc(packet));
-			packet.Add(0x1E);
+			packet.Add(Etx);
 			return new IsoCanFrame(packet.ToArray());
 		}
 
