@@ -18,7 +18,7 @@ namespace ELBELIA.Devices
 		/// </summary>
 		public CanFrame CanConverterPingPacket
 		{
-			get { return IsoCanFrame.Create(0xef, 0x10, new byte[] { 0x08, CheckConnectionSequenceNumber }); }
+			get { return IsoCanFrame.Create(IsoCanFrame.PROP_A_PDU_FORMAT, 0x10, new byte[] { 0x08, CheckConnectionSequenceNumber }); }
 		}
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace ELBELIA.Devices
 		{
 			get
 			{
-				var canData = new CanData(0x09, CheckConnectionSequenceNumber, 0x00, 0xFF, null);
+				var canData = new CanData(0x09, CheckConnectionSequenceNumber, CanFrame.HostAddress, IsoCanFrame.BroadcastAllAddress, null);
 				return CanFrame.CreateDataFrames(canData).First();
 			}
 		}
