@@ -1366,8 +1366,8 @@ namespace SELVEREN.Common.Units
 
                 // A new unit validates its converters in the constructor before it is stored. If
                 // validation throws, nothing is added.
-                Unit unit2 = new Unit(name, shortDisplay, longDisplay, converters);
-                return RegisterUnit(unit2);
+                Unit newUnit = new Unit(name, shortDisplay, longDisplay, converters);
+                return RegisterUnit(newUnit);
             }
         }
 
@@ -1587,15 +1587,15 @@ namespace SELVEREN.Common.Units
 
                     // Non-double input is handled in decimal, and a string value is parsed with
                     // the current culture.
-                    decimal val2 = System.Convert.ToDecimal(value);
-                    decimal single2 = System.Convert.ToDecimal(fromUnit.Convert(Single, this));
-                    decimal converted2 = val2 / single2;
-                    if (single2.Equals(decimal.One))
+                    decimal decimalVal = System.Convert.ToDecimal(value);
+                    decimal decimalSingle = System.Convert.ToDecimal(fromUnit.Convert(Single, this));
+                    decimal decimalConverted = decimalVal / decimalSingle;
+                    if (decimalSingle.Equals(decimal.One))
                     {
-                        converted2 = val2;
+                        decimalConverted = decimalVal;
                     }
 
-                    return System.Convert.ToDecimal(converted2);
+                    return System.Convert.ToDecimal(decimalConverted);
                 }
                 catch
                 {
