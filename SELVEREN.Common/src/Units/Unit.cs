@@ -406,7 +406,7 @@ namespace SELVEREN.Common.Units
                 // double, so 250 hundredths become 2.5.
                 return _percent ?? (_percent
                                     = Register(() => Percent, Properties.Resource._percent, Properties.Resource.ExtensionMethods_ToLongString_percent,
-                                               UnitConverter.New(() => None, () => Percent, ConvertFromPercentToPercent),
+                                               UnitConverter.New(() => None, () => Percent, ConvertFromNoneToPercent),
                                                UnitConverter.New(nameof(HundredthPercent), i => System.Convert.ToDouble(i) * 0.01, nameof(Percent))));
             }
         }
@@ -1044,7 +1044,7 @@ namespace SELVEREN.Common.Units
         /// Used for values coming from None into Percent. The value is read as a fraction only when
         /// it lies strictly between 0 and 1.
         /// </summary>
-        private static object ConvertFromPercentToPercent(object value)
+        private static object ConvertFromNoneToPercent(object value)
         {
             if (value is double)
             {
