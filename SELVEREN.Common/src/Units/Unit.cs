@@ -1610,11 +1610,11 @@ namespace SELVEREN.Common.Units
             throw new UnitConversionException(string.Format("No converter found to convert {0} to {1}", fromUnit, Name));
         }
 
-        public static Unit GetRegistered(string fromUnit)
+        public static Unit GetRegistered(string unitName)
         {
             // The dictionary indexer throws KeyNotFoundException for an unknown name, so call
             // IsRegistered first.
-            return RegisteredUnits[fromUnit];
+            return RegisteredUnits[unitName];
         }
 
         /// <summary>
