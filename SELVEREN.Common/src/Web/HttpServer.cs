@@ -82,16 +82,16 @@ namespace SELVEREN.Common.Web
                         return string.Empty;
                     }
 
-                    using (var stream2 = resp.GetResponseStream())
+                    using (var responseStream = resp.GetResponseStream())
                     {
-                        if (stream2 == null)
+                        if (responseStream == null)
                         {
                             return string.Empty;
                         }
 
                         // StreamReader defaults to UTF-8 unless a byte order mark indicates
                         // another encoding.
-                        using (var sr = new StreamReader(stream2))
+                        using (var sr = new StreamReader(responseStream))
                         {
                             return sr.ReadToEnd();
                         }
