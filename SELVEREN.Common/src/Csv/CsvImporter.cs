@@ -187,7 +187,7 @@ namespace SELVEREN.Common.Csv
             var overflowRowNumber = new List<int>();
             // True while overFlowData holds a line whose last quoted field is still open and later
             // lines are being tested as its continuation.
-            bool reachedAllTerminate = false;
+            bool awaitingContinuation = false;
             // The loop ends at end of stream; a blank line is counted and skipped, so the lines
             // after it are still read.
             while (!_inputStreamReader.EndOfStream && (dataRow = _inputStreamReader.ReadLine()) != null)
@@ -200,7 +200,7 @@ namespace SELVEREN.Common.Csv
 
                 string rowToCheck;
                 // if we got here then all of the fields did not terminate column separator
-                if (reachedAllTerminate)
+                if (awaitingContinuation)
                 {
                     // While a record is open, a line that closes the pending field is appended
                     // after a line break, which restores the newline that was inside the quoted
@@ -225,7 +225,7 @@ namespace SELVEREN.Common.Csv
                         // A new list is needed because the error just created keeps a reference to
                         // the old one; clearing it would empty that error's LineNumbers.
                         overflowRowNumber = new List<int>();
-                        reachedAllTerminate = false;rowToCheck = dataRow;
+                        awaitingContinuation = false;rowToCheck = dataRow;
                         NotifyProgressChanged(rowsRead, totalRows);
                     }
                 }
@@ -268,21 +268,21 @@ namespace SELVEREN.Common.Csv
                     csvPayload.AddData(data);
                     overFlowData.Length = 0;
                     overflowRowNumber.Clear();
-                    reachedAllTerminate = false;
+                    awaitingContinuation = false;
                     NotifyProgressChanged(rowsRead, totalRows);
                 }
-                else if (!reachedAllTerminate)
+                else if (!awaitingContinuation)
                 {
                     // The first line found with an open quoted field starts a new buffered record.
                     // When a record is already open, joined text that is still unterminated stays
                     // in the buffer and grows with the next line.
                     overFlowData.Append(dataRow);
                     overflowRowNumber.Add(rowsRead);
-                    reachedAllTerminate = true;
+                    awaitingContinuation = true;
                 }
             }
             // if there was still over flow data on the last read throw an error
-            if (reachedAllTerminate)
+            if (awaitingContinuation)
             {
                 // A record still open when reading stops never completed, so it is reported as an
                 // error and its lines are absent from the payload.
