@@ -90,7 +90,7 @@ namespace ELBELIA.Devices
         /// <returns>The instance of <see cref="CanData" /> containing the Tpdo data.</returns>
         public static CanData CreateTpdoData(byte[] data, byte index, byte sender)
         {
-            return new CanData(ObjectExtensions.NullableFlatMap2(data, d => (byte?) d[0]) ?? 0, sender, 0, data, CanOpen.GetTpdoPacketTypeFromIndex(index));
+            return new CanData(ObjectExtensions.NullableFlatMap(data, d => (byte?) d[0]) ?? 0, sender, 0, data, CanOpen.GetTpdoPacketTypeFromIndex(index));
         }
 
 

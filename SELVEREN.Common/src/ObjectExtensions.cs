@@ -10,13 +10,13 @@ namespace SELVEREN.Common
 {
     public static class ObjectExtensions
     {
-        public static TOut NullableFlatMap1<TIn, TOut>(TIn obj, Func<TIn, TOut> proc)
+        public static TOut NullableFlatMap<TIn, TOut>(TIn obj, Func<TIn, TOut> proc)
             where TOut : class
         {
             return obj != null ? proc(obj) : null;
         }
 
-        public static TOut? NullableFlatMap2<TIn, TOut>(TIn obj, Func<TIn, TOut?> proc)
+        public static TOut? NullableFlatMap<TIn, TOut>(TIn obj, Func<TIn, TOut?> proc)
             where TOut : struct
         {
             return obj != null ? proc(obj) : new TOut?();
@@ -55,7 +55,7 @@ namespace SELVEREN.Common
             }
         }
 
-        public static TOut? NullableMap2<TObj, TOut>(TObj obj, Func<TObj, TOut> proc)
+        public static TOut? NullableMap<TObj, TOut>(TObj obj, Func<TObj, TOut> proc)
             where TOut : struct
         {
             return obj != null ? proc(obj) : new TOut?();

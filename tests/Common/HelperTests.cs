@@ -99,7 +99,7 @@ namespace Tests.Common
             Assert.Null(NullableExtensions.FlatMap((a, b) => a + b, none, (int?)3));
             Assert.Equal(1, ObjectExtensions.NullableMatch("x", s => s.Length, () => -1));
             Assert.Equal(-1, ObjectExtensions.NullableMatch((string)null, s => s.Length, () => -1));
-            Assert.Equal(3, ObjectExtensions.NullableFlatMap2("abc", s => (int?)s.Length));
+            Assert.Equal(3, ObjectExtensions.NullableFlatMap("abc", s => (int?)s.Length));
             Assert.Equal("b", ObjectExtensions.NullableOr(null, "b"));
             var error = new InvalidOperationException();
             Assert.Same(error, Assert.Throws<InvalidOperationException>(() => ((object)null).ThrowIfNull(error)));
