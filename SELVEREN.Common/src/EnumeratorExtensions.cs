@@ -1,6 +1,6 @@
 /*
- * Advances an enumerator one step and returns the new item, or null once it is exhausted. The 2
- * variant wraps value types in a nullable so the end can be detected.
+ * Advances an enumerator one step and returns the new item, or null once it is exhausted.
+ * TakeAsNullable wraps value types in a nullable so the end can be detected.
  */
 using System.Collections.Generic;
 
@@ -16,7 +16,7 @@ namespace SELVEREN.Common
             return enumerator.Current;
         }
 
-        public static T? TakeOrNull2<T>(this IEnumerator<T> enumerator) where T : struct
+        public static T? TakeAsNullable<T>(this IEnumerator<T> enumerator) where T : struct
         {
             if (!enumerator.MoveNext())
                 return default(T?);

@@ -66,7 +66,7 @@ namespace Tests.Common
             Assert.Equal(14, new[] { 3, 7 }.MaxOrDefault(x => x * 2, -1));
             Assert.Equal(-1, new int[0].MinOrDefault(x => x, -1));
             Assert.Equal(("a", "b", null), new[] { "a", "b" }.Enumerate(e => (e.TakeOrNull(), e.TakeOrNull(), e.TakeOrNull())));
-            Assert.Equal((5, null), new[] { 5 }.Enumerate(e => (e.TakeOrNull2(), e.TakeOrNull2())));
+            Assert.Equal((5, null), new[] { 5 }.Enumerate(e => (e.TakeAsNullable(), e.TakeAsNullable())));
 
             var counts = new Dictionary<string, int> { ["a"] = 0 };
             Assert.Equal((0, null), (counts.TryGetValue2("a"), counts.TryGetValue2("b")));
