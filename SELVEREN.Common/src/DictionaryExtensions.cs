@@ -1,9 +1,9 @@
 /*
  * Lookup helpers for Dictionary and IReadOnlyDictionary that return null instead of throwing on a
- * missing key, plus a get-or-add helper. The 1 and 2 suffixes separate versions for reference
- * values from versions for value-type values, because C# cannot overload methods on generic
- * constraints alone. When called on a Dictionary, the Dictionary overloads win over the read-only
- * ones because their parameter type matches exactly.
+ * missing key, plus a get-or-add helper. GetValueOrNull serves reference values and
+ * GetValueAsNullable value-type values; they need two names because C# cannot overload methods on
+ * generic constraints alone. When called on a Dictionary, the Dictionary overloads win over the
+ * read-only ones because their parameter type matches exactly.
  */
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ namespace SELVEREN.Common
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static TValue TryGetValue1<TKey,TValue>(this Dictionary<TKey,TValue> dict, 
+        public static TValue GetValueOrNull<TKey,TValue>(this Dictionary<TKey,TValue> dict, 
             TKey key) where TValue : class
         {
             // Checks ContainsKey and then indexes, hashing the key twice. A key stored with a null
@@ -51,7 +51,7 @@ namespace SELVEREN.Common
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static TValue? TryGetValue2<TKey,TValue>(this Dictionary<TKey,TValue> dict, 
+        public static TValue? GetValueAsNullable<TKey,TValue>(this Dictionary<TKey,TValue> dict, 
             TKey key)
             where TValue : struct
         {
@@ -78,7 +78,7 @@ namespace SELVEREN.Common
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static TValue TryGetValue1<TKey,TValue>(this IReadOnlyDictionary<TKey,TValue> dict, 
+        public static TValue GetValueOrNull<TKey,TValue>(this IReadOnlyDictionary<TKey,TValue> dict, 
             TKey key) where TValue : class
         {
             // Same two-step lookup as the Dictionary version, done through the read-only
@@ -103,7 +103,7 @@ namespace SELVEREN.Common
         /// <param name="dict"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static TValue? TryGetValue2<TKey,TValue>(this IReadOnlyDictionary<TKey,TValue> dict, 
+        public static TValue? GetValueAsNullable<TKey,TValue>(this IReadOnlyDictionary<TKey,TValue> dict, 
             TKey key)
             where TValue : struct
         {

@@ -69,7 +69,7 @@ namespace Tests.Common
             Assert.Equal((5, null), new[] { 5 }.Enumerate(e => (e.TakeAsNullable(), e.TakeAsNullable())));
 
             var counts = new Dictionary<string, int> { ["a"] = 0 };
-            Assert.Equal((0, null), (counts.TryGetValue2("a"), counts.TryGetValue2("b")));
+            Assert.Equal((0, null), (counts.GetValueAsNullable("a"), counts.GetValueAsNullable("b")));
             Assert.Equal(0, counts.GetOrCreateValue("a", () => 5));
             Assert.Equal(5, counts.GetOrCreateValue("b", () => 5));
             Assert.Equal(5, counts["b"]);
@@ -78,7 +78,7 @@ namespace Tests.Common
             Assert.Equal(9, counts["a"]);
             Assert.True(counts.TryRemove("a") && !counts.TryRemove("a"));
             var names = new Dictionary<string, string> { ["x"] = "y" };
-            Assert.Equal(("y", null), (names.TryGetValue1("x"), names.TryGetValue1("z")));
+            Assert.Equal(("y", null), (names.GetValueOrNull("x"), names.GetValueOrNull("z")));
 
             var list = new List<int> { 1, 2, 1 };
             Assert.True(list.TryRemove(1));
