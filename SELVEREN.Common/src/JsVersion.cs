@@ -74,11 +74,11 @@ namespace SELVEREN.Common
                 switch (BuildType)
                 {
                     case BuildType.Development:
-                        return baseVersion + $"-{"dev"}.{BuildNumber}";
+                        return baseVersion + $"-dev.{BuildNumber}";
                     case BuildType.Alpha:
-                        return baseVersion + $"-{"alpha"}.{BuildNumber}";
+                        return baseVersion + $"-alpha.{BuildNumber}";
                     case BuildType.Beta:
-                        return baseVersion + $"-{"beta"}.{BuildNumber}";
+                        return baseVersion + $"-beta.{BuildNumber}";
                     case BuildType.Release:
                         return baseVersion;
                     default:
