@@ -1218,8 +1218,8 @@ namespace SELVEREN.Common.Units
 
         private static object ConvertFromFeetPerSecondToMilesPerHour(object arg)
         {
-            // 3600/5280 ≈ 0.681818 is computed in decimal, and the outer cast leaves it unchanged.
-            return System.Convert.ToDecimal(arg) * (decimal) (3600/(decimal) 5280);
+            // 3600/5280 ≈ 0.681818 is computed in decimal.
+            return System.Convert.ToDecimal(arg) * (3600/(decimal) 5280);
         }
 
         private static object ConvertFromFeetPerSecondToMetersPerSecond(object arg)
@@ -1288,7 +1288,7 @@ namespace SELVEREN.Common.Units
         private static object ConvertMetersPerSecondToKnots(object value)
         {
             // 900/463 is the number of knots per meter per second, about 1.943844.
-            return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture) *(decimal) (900/(decimal) 463);
+            return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture) * (900/(decimal) 463);
         }
 
         private static object ConvertFromDeviceCoefficientToNegativeDeviceCoefficient(object value)
