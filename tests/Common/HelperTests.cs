@@ -66,10 +66,10 @@ namespace Tests.Common
             Assert.Equal(14, new[] { 3, 7 }.MaxOrDefault(x => x * 2, -1));
             Assert.Equal(-1, new int[0].MinOrDefault(x => x, -1));
             Assert.Equal(("a", "b", null), new[] { "a", "b" }.Enumerate(e => (e.TakeOrNull(), e.TakeOrNull(), e.TakeOrNull())));
-            Assert.Equal((5, null), new[] { 5 }.Enumerate(e => (e.TakeOrNull2(), e.TakeOrNull2())));
+            Assert.Equal((5, null), new[] { 5 }.Enumerate(e => (e.TakeAsNullable(), e.TakeAsNullable())));
 
             var counts = new Dictionary<string, int> { ["a"] = 0 };
-            Assert.Equal((0, null), (counts.TryGetValue2("a"), counts.TryGetValue2("b")));
+            Assert.Equal((0, null), (counts.GetValueAsNullable("a"), counts.GetValueAsNullable("b")));
             Assert.Equal(0, counts.GetOrCreateValue("a", () => 5));
             Assert.Equal(5, counts.GetOrCreateValue("b", () => 5));
             Assert.Equal(5, counts["b"]);
@@ -78,7 +78,7 @@ namespace Tests.Common
             Assert.Equal(9, counts["a"]);
             Assert.True(counts.TryRemove("a") && !counts.TryRemove("a"));
             var names = new Dictionary<string, string> { ["x"] = "y" };
-            Assert.Equal(("y", null), (names.TryGetValue1("x"), names.TryGetValue1("z")));
+            Assert.Equal(("y", null), (names.GetValueOrNull("x"), names.GetValueOrNull("z")));
 
             var list = new List<int> { 1, 2, 1 };
             Assert.True(list.TryRemove(1));
@@ -99,7 +99,7 @@ namespace Tests.Common
             Assert.Null(NullableExtensions.FlatMap((a, b) => a + b, none, (int?)3));
             Assert.Equal(1, ObjectExtensions.NullableMatch("x", s => s.Length, () => -1));
             Assert.Equal(-1, ObjectExtensions.NullableMatch((string)null, s => s.Length, () => -1));
-            Assert.Equal(3, ObjectExtensions.NullableFlatMap2("abc", s => (int?)s.Length));
+            Assert.Equal(3, ObjectExtensions.NullableFlatMap("abc", s => (int?)s.Length));
             Assert.Equal("b", ObjectExtensions.NullableOr(null, "b"));
             var error = new InvalidOperationException();
             Assert.Same(error, Assert.Throws<InvalidOperationException>(() => ((object)null).ThrowIfNull(error)));

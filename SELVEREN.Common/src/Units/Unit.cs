@@ -406,7 +406,7 @@ namespace SELVEREN.Common.Units
                 // double, so 250 hundredths become 2.5.
                 return _percent ?? (_percent
                                     = Register(() => Percent, Properties.Resource._percent, Properties.Resource.ExtensionMethods_ToLongString_percent,
-                                               UnitConverter.New(() => None, () => Percent, ConvertFromPercentToPercent),
+                                               UnitConverter.New(() => None, () => Percent, ConvertFromNoneToPercent),
                                                UnitConverter.New(nameof(HundredthPercent), i => System.Convert.ToDouble(i) * 0.01, nameof(Percent))));
             }
         }
@@ -1044,7 +1044,7 @@ namespace SELVEREN.Common.Units
         /// Used for values coming from None into Percent. The value is read as a fraction only when
         /// it lies strictly between 0 and 1.
         /// </summary>
-        private static object ConvertFromPercentToPercent(object value)
+        private static object ConvertFromNoneToPercent(object value)
         {
             if (value is double)
             {
@@ -1218,8 +1218,8 @@ namespace SELVEREN.Common.Units
 
         private static object ConvertFromFeetPerSecondToMilesPerHour(object arg)
         {
-            // 3600/5280 ≈ 0.681818 is computed in decimal, and the outer cast leaves it unchanged.
-            return System.Convert.ToDecimal(arg) * (decimal) (3600/(decimal) 5280);
+            // 3600/5280 ≈ 0.681818 is computed in decimal.
+            return System.Convert.ToDecimal(arg) * (3600/(decimal) 5280);
         }
 
         private static object ConvertFromFeetPerSecondToMetersPerSecond(object arg)
@@ -1288,7 +1288,7 @@ namespace SELVEREN.Common.Units
         private static object ConvertMetersPerSecondToKnots(object value)
         {
             // 900/463 is the number of knots per meter per second, about 1.943844.
-            return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture) *(decimal) (900/(decimal) 463);
+            return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture) * (900/(decimal) 463);
         }
 
         private static object ConvertFromDeviceCoefficientToNegativeDeviceCoefficient(object value)
@@ -1366,8 +1366,8 @@ namespace SELVEREN.Common.Units
 
                 // A new unit validates its converters in the constructor before it is stored. If
                 // validation throws, nothing is added.
-                Unit unit2 = new Unit(name, shortDisplay, longDisplay, converters);
-                return RegisterUnit(unit2);
+                Unit newUnit = new Unit(name, shortDisplay, longDisplay, converters);
+                return RegisterUnit(newUnit);
             }
         }
 
@@ -1587,15 +1587,15 @@ namespace SELVEREN.Common.Units
 
                     // Non-double input is handled in decimal, and a string value is parsed with
                     // the current culture.
-                    decimal val2 = System.Convert.ToDecimal(value);
-                    decimal single2 = System.Convert.ToDecimal(fromUnit.Convert(Single, this));
-                    decimal converted2 = val2 / single2;
-                    if (single2.Equals(decimal.One))
+                    decimal decimalVal = System.Convert.ToDecimal(value);
+                    decimal decimalSingle = System.Convert.ToDecimal(fromUnit.Convert(Single, this));
+                    decimal decimalConverted = decimalVal / decimalSingle;
+                    if (decimalSingle.Equals(decimal.One))
                     {
-                        converted2 = val2;
+                        decimalConverted = decimalVal;
                     }
 
-                    return System.Convert.ToDecimal(converted2);
+                    return System.Convert.ToDecimal(decimalConverted);
                 }
                 catch
                 {
@@ -1610,11 +1610,11 @@ namespace SELVEREN.Common.Units
             throw new UnitConversionException(string.Format("No converter found to convert {0} to {1}", fromUnit, Name));
         }
 
-        public static Unit GetRegistered(string fromUnit)
+        public static Unit GetRegistered(string unitName)
         {
             // The dictionary indexer throws KeyNotFoundException for an unknown name, so call
             // IsRegistered first.
-            return RegisteredUnits[fromUnit];
+            return RegisteredUnits[unitName];
         }
 
         /// <summary>
