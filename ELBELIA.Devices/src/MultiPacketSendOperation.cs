@@ -45,10 +45,10 @@ namespace ELBELIA.Devices
             {
                 throw new InvalidOperationException("A multipacket send operation must have at least 1 packet to send");
             }
-            var tpsipFrame = _dataPackets.First();
-            _commandId = tpsipFrame.Data[1];
-            _sequence = tpsipFrame.Data[2];
-            _receiver = tpsipFrame.Receiver;
+            var firstPacket = _dataPackets.First();
+            _commandId = firstPacket.Data[1];
+            _sequence = firstPacket.Data[2];
+            _receiver = firstPacket.Receiver;
 
             _totalToSend = _dataPackets.Count;
 
@@ -97,8 +97,8 @@ namespace ELBELIA.Devices
 
         private CanFrame GetRequestToSend()
         {
-            var b = EndianAwareBitConverter.GetBytes((ushort) _totalLength, Endianness.Little);
-            return IsoCanFrame.Create(0xEC, _receiver, new byte[] { 16, b[0], b[1], (byte)_totalToSend, 255, 254, 239});
+            var lengthBytes = EndianAwareBitConverter.GetBytes((ushort) _totalLength, Endianness.Little);
+            return IsoCanFrame.Create(0xEC, _receiver, new byte[] { 16, lengthBytes[0], lengthBytes[1], (byte)_totalToSend, 255, 254, 239});
         }
 
         private CanFrame GetAbortMessage()
