@@ -98,12 +98,12 @@ namespace ELBELIA.Devices
         private CanFrame GetRequestToSend()
         {
             var lengthBytes = EndianAwareBitConverter.GetBytes((ushort) _totalLength, Endianness.Little);
-            return IsoCanFrame.Create(0xEC, _receiver, new byte[] { 16, lengthBytes[0], lengthBytes[1], (byte)_totalToSend, 255, 254, 239});
+            return IsoCanFrame.Create(IsoCanFrame.MultiPacketTransportProtocolPDU, _receiver, new byte[] { IsoCanFrame.MultiPacketRequestToSend, lengthBytes[0], lengthBytes[1], (byte)_totalToSend, 255, 254, 239});
         }
 
         private CanFrame GetAbortMessage()
         {
-            return IsoCanFrame.Create(0xEC, _receiver, new byte[] {255, (byte)_totalToSend});
+            return IsoCanFrame.Create(IsoCanFrame.MultiPacketTransportProtocolPDU, _receiver, new byte[] {IsoCanFrame.MultiPacketAbort, (byte)_totalToSend});
         }
 
         private void SetState(MultiPacketSendState state)
