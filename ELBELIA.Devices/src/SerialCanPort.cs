@@ -826,8 +826,8 @@ namespace ELBELIA.Devices
         {
           if (_escMode)
           {
-            if (dataByte != 30
-                && dataByte != 27)
+            if (dataByte != CanFrame.Stx
+                && dataByte != CanFrame.EscFlag)
             {
               Logger.ErrorFormatted("Bad data after escape flag in CAN packet: {0}", BitConverter.ToString(_packet.ToArray()));
               _escMode = false;
@@ -835,7 +835,7 @@ namespace ELBELIA.Devices
               _packet.Clear();
               _parseTimer.Restart();
             }
-            if (dataByte == 27 || dataByte == 30)
+            if (dataByte == CanFrame.EscFlag || dataByte == CanFrame.Stx)
             {
               _escMode = false;
               _parseTimer.Restart();
@@ -844,7 +844,7 @@ namespace ELBELIA.Devices
             }
           }
 
-          if (!_escMode && dataByte == 30)
+          if (!_escMode && dataByte == CanFrame.Stx)
           {
             if (!_haveStx)
             {
@@ -877,7 +877,7 @@ namespace ELBELIA.Devices
               continue;
             }
           }
-          else if (!_escMode && dataByte == 27)
+          else if (!_escMode && dataByte == CanFrame.EscFlag)
           {
             _escMode = true;
           }
