@@ -290,12 +290,12 @@ namespace ELBELIA.Devices
       if (_packetProcessors.ContainsKey(canData.Receiver))
       {
         _packetProcessors[canData.Receiver].ProcessSend(canData);
-        return 0;
+        return CanCommandReturnCodes.Success;
       }
       else if (_moduleAddresses != null && canData.Receiver != 0)
       {
         Logger.WarnFormatted($"Attempted to send can data to {canData.Receiver:X2} but {canData.Receiver:X2} was not registered as a module we are communicating with");
-        return 3;
+        return CanCommandReturnCodes.UnregisteredDestination;
       }
       lock (_packetProcessors)
       {
@@ -316,7 +316,7 @@ namespace ELBELIA.Devices
         }
       }
 
-      return 0;
+      return CanCommandReturnCodes.Success;
     }
     public bool CheckConnection()
     {
@@ -487,7 +487,7 @@ namespace ELBELIA.Devices
       }
 
       Logger.ErrorFormatted("Failed to send can frame {0} because it is invalid", canFrame);
-      return -1;
+      return CanCommandReturnCodes.InavlidPacket;
     }
     private void WhenPinChanges(object sender, SerialPinChangedEventArgs e)
     {
@@ -721,7 +721,7 @@ namespace ELBELIA.Devices
         {
           throw;
         }
-        return 4;
+        return CanCommandReturnCodes.CanPortUnavailable;
       }
       catch (TimeoutException e)
       {
@@ -763,12 +763,12 @@ namespace ELBELIA.Devices
               Logger.ErrorFormatted("Failed to re-send {0} because the write failed", frame);
               Logger.Error(ex.Message, ex);
               RaiseCanErrorReceivedAsync(new CanErrorReceivedEventArgs(CanError.PortError, frame, ex));
-              return 4;
+              return CanCommandReturnCodes.CanPortUnavailable;
             }
           }
         }
 
-        return 0;
+        return CanCommandReturnCodes.Success;
       }
       catch (Exception e)
       {
@@ -783,9 +783,9 @@ namespace ELBELIA.Devices
         {
           throw;
         }
-        return 4;
+        return CanCommandReturnCodes.CanPortUnavailable;
       }
-      return 0;
+      return CanCommandReturnCodes.Success;
     }
     private byte GetSequenceNumber()
     {
