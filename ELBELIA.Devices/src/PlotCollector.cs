@@ -652,13 +652,13 @@ namespace ELBELIA.Devices
                 }
             }
 
-            var time1 = sw.Elapsed;
+            var eventStart = sw.Elapsed;
             CycleCompleted?.Invoke(this, new CollectionEventArgs(observer, currentCycle, currentCycle, flush)
             {
                 CanProceed = CanProceed(observer, currentCycle, currentCycle, flush)
             });
-            var time2 = sw.Elapsed;
-            Logger.Debug($"CycleCompleted event took {(time2 - time1).TotalMilliseconds} milliseconds.");
+            var eventEnd = sw.Elapsed;
+            Logger.Debug($"CycleCompleted event took {(eventEnd - eventStart).TotalMilliseconds} milliseconds.");
 
             foreach (IPlotCollectorAttachment device in _attachedDevices)
             {
@@ -769,13 +769,13 @@ namespace ELBELIA.Devices
                 }
             }
 
-            var time1 = sw.Elapsed;
+            var eventStart = sw.Elapsed;
             CycleStarted?.Invoke(this, new CollectionEventArgs(observer, currentCycle, previousCycle, flush)
             {
                 CanProceed = CanProceed(observer, currentCycle, previousCycle, flush)
             });
-            var time2 = sw.Elapsed;
-            Logger.Debug($"CycleStarted event took {(time2 - time1).TotalMilliseconds} milliseconds.");
+            var eventEnd = sw.Elapsed;
+            Logger.Debug($"CycleStarted event took {(eventEnd - eventStart).TotalMilliseconds} milliseconds.");
         }
 
         protected virtual bool CanProceed(int observer, int currentCycle, int cycleCount, bool flush)
@@ -824,10 +824,10 @@ namespace ELBELIA.Devices
                 IsPlotInProgress = false;
             }
 
-            var time1 = sw.Elapsed;
+            var eventStart = sw.Elapsed;
             NotifyPlotCompleted(observer, currentCycle);
-            var time2 = sw.Elapsed;
-            Logger.Debug($"PlotCompleted event took {(time2 - time1).TotalMilliseconds} milliseconds.");
+            var eventEnd = sw.Elapsed;
+            Logger.Debug($"PlotCompleted event took {(eventEnd - eventStart).TotalMilliseconds} milliseconds.");
 
 
             foreach (IPlotCollectorAttachment device in _attachedDevices)
@@ -896,10 +896,10 @@ namespace ELBELIA.Devices
                 }
             }
 
-            var time1 = sw.Elapsed;
+            var eventStart = sw.Elapsed;
             PlotStarted?.Invoke(this, new CollectionEventArgs(observer, currentCycle, previousCycle));
-            var time2 = sw.Elapsed;
-            Logger.Debug($"PlotStarted event took {(time2 - time1).TotalMilliseconds} milliseconds.");
+            var eventEnd = sw.Elapsed;
+            Logger.Debug($"PlotStarted event took {(eventEnd - eventStart).TotalMilliseconds} milliseconds.");
         }
 
         /// <summary>
