@@ -272,11 +272,11 @@ namespace ELBELIA.Devices
             {
                 if (measurementAggregator.Key.Item1 == currentObserver && (measurementAggregator.Key.Item2 == cylceNumber || (measurementAggregator.Key.Item2 > currentCycle && !cylceNumber.HasValue)))
                 {
-                    var temp = measurementAggregator.Value.GetWeightData(currentObserver, measurementAggregator.Value.GetLastCycleNumber(currentObserver));
+                    var weightData = measurementAggregator.Value.GetWeightData(currentObserver, measurementAggregator.Value.GetLastCycleNumber(currentObserver));
 
-                    if (temp != null)
+                    if (weightData != null)
                     {
-                        result = temp.Data;
+                        result = weightData.Data;
                         currentCycle = measurementAggregator.Key.Item2;
                     }
                 }
