@@ -107,9 +107,9 @@ namespace ELBELIA.Devices
 		[Localizable(false)]
 		private void WhenEventArrives(object sender, EventArrivedEventArgs e)
 		{
-			var o = e.NewEvent[@"TargetInstance"] as ManagementBaseObject;
-			if (o == null) return;
-			using (var usbDevice = new ManagementObject(o[@"Dependent"].ToString()))
+			var targetInstance = e.NewEvent[@"TargetInstance"] as ManagementBaseObject;
+			if (targetInstance == null) return;
+			using (var usbDevice = new ManagementObject(targetInstance[@"Dependent"].ToString()))
 			{
 				try
 				{
