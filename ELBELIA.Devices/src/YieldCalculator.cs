@@ -109,8 +109,7 @@ namespace ELBELIA.Devices
         {
             var poundsWeight = weight * KilogramsToPound;
             var mass = 1 - (moisture / 100);
-            var yield = ((((poundsWeight * mass) / _standardMoistureRatio) / _studyAcre));
-            return yield;
+            return ((((poundsWeight * mass) / _standardMoistureRatio) / _studyAcre));
         }
 
         /// <summary>
