@@ -173,8 +173,7 @@ namespace ELBELIA.Devices.Scio
                     _logger.Debug("SCiO API EndPoint:" + endpoint + " raw response:\n " + responseJson);
 
                     // Deserialize the response (JSON) to class type
-                    TOut responseObj = JsonConvert.DeserializeObject<TOut>(responseJson);
-                    return responseObj;
+                    return JsonConvert.DeserializeObject<TOut>(responseJson);
                 }
             }
             catch (WebException we)
