@@ -44,7 +44,7 @@ namespace ELBELIA.Devices
         /// <returns></returns>
         public static CanData CreateRpdo1Data(byte[] data, byte receiver)
         {
-            return CreateRpdoData(data, (byte) 1, receiver);
+            return CreateRpdoData(data, 1, receiver);
         }
 
         /// <summary>
