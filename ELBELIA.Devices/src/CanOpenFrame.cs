@@ -45,51 +45,51 @@ namespace ELBELIA.Devices
             _nodeId = (byte)(Id - FunctionCode);
             switch (FunctionCode)
             {
-                case 0x700:
+                case NmtMessageBase:
                     PacketType = PacketType.Nmt;
                     _sender = _nodeId;
                     break;
-                case 0x600:
+                case SdoRequestBase:
                     PacketType = PacketType.SdoRequest;
                     _receiver = _nodeId;
                     break;
-                case 0x580:
+                case SdoResponseBase:
                     PacketType = PacketType.SdoResponse;
                     _sender = _nodeId;
                     break;
-                case 0x180:
+                case Tpdo1Base:
                     PacketType = PacketType.Tpdo1;
                     _sender = _nodeId;
                     break;
-                case 0x280:
+                case Tpdo2Base:
                     PacketType = PacketType.Tpdo2;
                     _sender = _nodeId;
                     break;
-                case 0x380:
+                case Tpdo3Base:
                     PacketType = PacketType.Tpdo3;
                     _sender = _nodeId;
                     break;
-                case 0x480:
+                case Tpdo4Base:
                     PacketType = PacketType.Tpdo4;
                     _sender = _nodeId;
                     break;
-                case 0x200:
+                case Rpdo1Base:
                     PacketType = PacketType.Rpdo1;
                     _receiver = _nodeId;
                     break;
-                case 0x300:
+                case Rpdo2Base:
                     PacketType = PacketType.Rpdo2;
                     _receiver = _nodeId;
                     break;
-                case 0x400:
+                case Rpdo3Base:
                     PacketType = PacketType.Rpdo3;
                     _receiver = _nodeId;
                     break;
-                case 0x500:
+                case Rpdo4Base:
                     PacketType = PacketType.Rpdo4;
                     _receiver = _nodeId;
                     break;
-                case 0x080:
+                case ErrorPdoBase:
                     PacketType = PacketType.ErrorPdo;
                     _sender = _nodeId;
                     break;
