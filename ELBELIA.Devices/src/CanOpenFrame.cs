@@ -39,7 +39,7 @@ namespace ELBELIA.Devices
         {
             Id = EndianAwareBitConverter.ToUInt16(EscapedPacket, 2, Endianness.Little) >> 3;
             var extendedFrameFormat = EscapedPacket[4];
-            IsRemoteTransmissionRequest = (extendedFrameFormat & 0x40) != 0;
+            IsRemoteTransmissionRequest = (extendedFrameFormat & RTR) != 0;
 
             FunctionCode = Id & 0xff80;
             _nodeId = (byte)(Id - FunctionCode);
@@ -160,13 +160,13 @@ namespace ELBELIA.Devices
             }
 
             var escapedIdentifier = EndianAwareBitConverter.GetBytes((short)((ushort)frameId << 3), Endianness.Little);
-            var bytes = new List<byte> { 0x1e, 0, 0 };
+            var bytes = new List<byte> { Stx, 0, 0 };
             bytes.AddRange(EscapeData(escapedIdentifier));
 
-            var remoteTransmit = (byte)0x80;
+            var remoteTransmit = (byte)FrameFormat;
             if (data.IsRemoteTransmissionRequest)
             {
-                remoteTransmit |= 0x40;
+                remoteTransmit |= RTR;
             }
             bytes.Add(remoteTransmit);
             bytes.Add(messageLength);
@@ -190,7 +190,7 @@ namespace ELBELIA.Devices
 
             bytes.AddRange(Enumerable.Repeat((byte)0, 8 - actualPayloadLength));
             bytes.AddRange(GenerateCrc(bytes));
-            bytes.Add(0x1e);
+            bytes.Add(Etx);
             return new CanOpenFrame(bytes.ToArray(), data.Sender, data.Receiver) { IsRemoteTransmissionRequest = data.IsRemoteTransmissionRequest };
         }
 
