@@ -462,34 +462,34 @@ namespace ELBELIA.Devices
                     return index;
 
                 case PacketType.Nmt:
-                    return (short)(0x700 + nodeId);
+                    return (short)(CanOpenFrame.NmtMessageBase + nodeId);
 
                 case PacketType.Tpdo1:
-                    return (short)(0x180 + nodeId);
+                    return (short)(CanOpenFrame.Tpdo1Base + nodeId);
 
                 case PacketType.Tpdo2:
-                    return (short)(0x280 + nodeId + index);
+                    return (short)(CanOpenFrame.Tpdo2Base + nodeId + index);
 
                 case PacketType.Tpdo3:
-                    return (short)(0x380 + nodeId + index);
+                    return (short)(CanOpenFrame.Tpdo3Base + nodeId + index);
 
                 case PacketType.Tpdo4:
-                    return (short)(0x480 + nodeId + index);
+                    return (short)(CanOpenFrame.Tpdo4Base + nodeId + index);
 
                 case PacketType.Rpdo1:
-                    return (short)(0x200 + nodeId);
+                    return (short)(CanOpenFrame.Rpdo1Base + nodeId);
 
                 case PacketType.Rpdo2:
-                    return (short)(0x300 + nodeId + index);
+                    return (short)(CanOpenFrame.Rpdo2Base + nodeId + index);
 
                 case PacketType.Rpdo3:
-                    return (short)(0x400 + nodeId + index);
+                    return (short)(CanOpenFrame.Rpdo3Base + nodeId + index);
 
                 case PacketType.Rpdo4:
-                    return (short)(0x500 + nodeId + index);
+                    return (short)(CanOpenFrame.Rpdo4Base + nodeId + index);
 
                 case PacketType.ErrorPdo:
-                    return (short)(0x80 + nodeId + index);
+                    return (short)(CanOpenFrame.ErrorPdoBase + nodeId + index);
 
                 default:
                     throw new ArgumentException("Unknown packet type.");
