@@ -244,10 +244,10 @@ namespace ELBELIA.Devices
                 _canPort.RaiseCanDataReceived(new CanDataReceivedEventArgs(canData));
                 var dataPayloadLength = EndianAwareBitConverter.GetBytes((ushort)(canData.Data.Length + 2),
                     Endianness.Little);
-                var frame = IsoCanFrame.Create(0xEC, _moduleAddress,
+                var frame = IsoCanFrame.Create(IsoCanFrame.MultiPacketTransportProtocolPDU, _moduleAddress,
                     new byte[]
                     {
-                        0x13, dataPayloadLength[0],
+                        IsoCanFrame.MultiPacketEndOfMessageAcknowledge, dataPayloadLength[0],
                         dataPayloadLength[1], (byte)receivedPacketCount, 0xFF,
                         0xFE, 0xEF,
                         0x00
@@ -329,9 +329,9 @@ namespace ELBELIA.Devices
                 // Most significant byte is PGN, second byte is total message size (in LittleEndian), number of packets.
                 _packetsToReceive = canFrame.Data[3];
                 _bytesToReceive = EndianAwareBitConverter.ToUInt16(canFrame.Data, 1, Endianness.Little);
-                clearToSendFrame = IsoCanFrame.Create(0xEC, _moduleAddress, new byte[]
+                clearToSendFrame = IsoCanFrame.Create(IsoCanFrame.MultiPacketTransportProtocolPDU, _moduleAddress, new byte[]
                     {
-                        0x11, (byte) _packetsToReceive, 0x01,
+                        IsoCanFrame.MultiPacketClearToSend, (byte) _packetsToReceive, 0x01,
                         0xFF, 0xFF, 0xFE, 0xEF, 0x00
                     });
                 _receiveMultiPacketTimer = new Timer(WhenReceiveMultiPacketTimerExpires, canFrame, TimeSpan.FromMilliseconds(ReceiveTimeout), TimeSpan.FromMilliseconds(-1));
@@ -366,8 +366,8 @@ namespace ELBELIA.Devices
                     _logger.WarnFormatted("Discarding packet {0} because multi packet timed out", packet);
                 }
 
-                _canPort.Write(IsoCanFrame.Create(0xEC, _moduleAddress,
-                    new byte[] { 0xFF, (byte)_packetsToReceive }));
+                _canPort.Write(IsoCanFrame.Create(IsoCanFrame.MultiPacketTransportProtocolPDU, _moduleAddress,
+                    new byte[] { IsoCanFrame.MultiPacketAbort, (byte)_packetsToReceive }));
 
                 ResetMultiPacketProcessor();
             }
