@@ -105,7 +105,7 @@ namespace ELBELIA.Devices
         {
             if (canFrame.Sender != _moduleAddress)
             {
-                if (canFrame.Receiver == _moduleAddress && canFrame.Sender == 0x00)
+                if (canFrame.Receiver == _moduleAddress && canFrame.Sender == CanFrame.HostAddress)
                 {
                     throw new InvalidOperationException(
                         String.Format(Resource.CanPacketProcessor_ProcessReply_The_can_frame__0__appears_to_be_an_outgoing_frame___Process_Reply_only_handles_replies_,
