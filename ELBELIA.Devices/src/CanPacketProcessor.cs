@@ -406,7 +406,7 @@ namespace ELBELIA.Devices
                 return null;
             }
 
-            _receivedDataPackets.Sort((frame, frame2) => frame.Data[0].CompareTo(frame2.Data[0]));
+            _receivedDataPackets.Sort((first, second) => first.Data[0].CompareTo(second.Data[0]));
             var combinedDataPayload = new List<byte>();
 
             var firstFrame = _receivedDataPackets.First();

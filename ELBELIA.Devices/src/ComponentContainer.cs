@@ -704,21 +704,21 @@ namespace ELBELIA.Devices
                         _logger.Debug($"Failed to find a category '{grouping.CategoryName}' to unregister '{deviceProperty.Name}' ({deviceProperty})");
                         continue;
                     }
-                    DevicePropertyGroup<IDeviceSetting> g = cat.PropertyGroups.FirstOrDefault(g2 => g2.GroupName == grouping.GroupName);
-                    if (g == null)
+                    DevicePropertyGroup<IDeviceSetting> group = cat.PropertyGroups.FirstOrDefault(g => g.GroupName == grouping.GroupName);
+                    if (group == null)
                     {
                         _logger.Debug($"Failed to find a property group '{grouping.GroupName}' to unregister '{deviceProperty.Name}' ({deviceProperty})");
                         continue;
                     }
 
-                    if (g.Properties.Contains(deviceProperty))
+                    if (group.Properties.Contains(deviceProperty))
                     {
-                        g.Properties.Remove(deviceProperty);
+                        group.Properties.Remove(deviceProperty);
                         unregistered = true;
                     }
 
-                    if (g.Properties.Count == 0)
-                        cat.RemoveGroup(g);
+                    if (group.Properties.Count == 0)
+                        cat.RemoveGroup(group);
                 }
             }
 
