@@ -1390,9 +1390,7 @@ namespace ELBELIA.Devices
         public static DeviceProperty<T> CreateProperty<T>(DevicePropertyMetadata propertyMetadata, DevicePropertyValueMetadata propertyValueMetadata = null, 
             object defaultValue = null, ComponentContainer parent = null,[CallerMemberName] string propertyName = null)
         {
-            var result = CreateProperty<T>(propertyName, propertyMetadata, propertyValueMetadata, defaultValue, parent);
-          
-            return result;
+            return CreateProperty<T>(propertyName, propertyMetadata, propertyValueMetadata, defaultValue, parent);
         }
 
         public static DeviceProperty<T> CreateProperty<T>(string propertyName, DevicePropertyMetadata propertyMetadata, DevicePropertyValueMetadata propertyValueMetadata = null, 

@@ -58,7 +58,6 @@ namespace ELBELIA.Devices.Commands
                 return new PythonTuple(new object[] {COMMAND_NO_SIGNAL, new Int32[0]});
             }
 
-            PythonTuple final;
             List<int> status = new List<int>();
             bool abort = false;
             foreach (var result in results)
@@ -93,8 +92,7 @@ namespace ELBELIA.Devices.Commands
                 return new PythonTuple(new object[] { COMMAND_ABORT, new Int32[0] });
             }
 
-            final = new PythonTuple(new object[] {COMMAND_SUCCESS, status.ToArray()});
-            return final;
+            return new PythonTuple(new object[] {COMMAND_SUCCESS, status.ToArray()});
         }
 
         /// <summary>
