@@ -39,57 +39,57 @@ namespace ELBELIA.Devices
         {
             Id = EndianAwareBitConverter.ToUInt16(EscapedPacket, 2, Endianness.Little) >> 3;
             var extendedFrameFormat = EscapedPacket[4];
-            IsRemoteTransmissionRequest = (extendedFrameFormat & 0x40) != 0;
+            IsRemoteTransmissionRequest = (extendedFrameFormat & RTR) != 0;
 
             FunctionCode = Id & 0xff80;
             _nodeId = (byte)(Id - FunctionCode);
             switch (FunctionCode)
             {
-                case 0x700:
+                case NmtMessageBase:
                     PacketType = PacketType.Nmt;
                     _sender = _nodeId;
                     break;
-                case 0x600:
+                case SdoRequestBase:
                     PacketType = PacketType.SdoRequest;
                     _receiver = _nodeId;
                     break;
-                case 0x580:
+                case SdoResponseBase:
                     PacketType = PacketType.SdoResponse;
                     _sender = _nodeId;
                     break;
-                case 0x180:
+                case Tpdo1Base:
                     PacketType = PacketType.Tpdo1;
                     _sender = _nodeId;
                     break;
-                case 0x280:
+                case Tpdo2Base:
                     PacketType = PacketType.Tpdo2;
                     _sender = _nodeId;
                     break;
-                case 0x380:
+                case Tpdo3Base:
                     PacketType = PacketType.Tpdo3;
                     _sender = _nodeId;
                     break;
-                case 0x480:
+                case Tpdo4Base:
                     PacketType = PacketType.Tpdo4;
                     _sender = _nodeId;
                     break;
-                case 0x200:
+                case Rpdo1Base:
                     PacketType = PacketType.Rpdo1;
                     _receiver = _nodeId;
                     break;
-                case 0x300:
+                case Rpdo2Base:
                     PacketType = PacketType.Rpdo2;
                     _receiver = _nodeId;
                     break;
-                case 0x400:
+                case Rpdo3Base:
                     PacketType = PacketType.Rpdo3;
                     _receiver = _nodeId;
                     break;
-                case 0x500:
+                case Rpdo4Base:
                     PacketType = PacketType.Rpdo4;
                     _receiver = _nodeId;
                     break;
-                case 0x080:
+                case ErrorPdoBase:
                     PacketType = PacketType.ErrorPdo;
                     _sender = _nodeId;
                     break;
@@ -160,13 +160,13 @@ namespace ELBELIA.Devices
             }
 
             var escapedIdentifier = EndianAwareBitConverter.GetBytes((short)((ushort)frameId << 3), Endianness.Little);
-            var bytes = new List<byte> { 0x1e, 0, 0 };
+            var bytes = new List<byte> { Stx, 0, 0 };
             bytes.AddRange(EscapeData(escapedIdentifier));
 
-            var remoteTransmit = (byte)0x80;
+            var remoteTransmit = (byte)FrameFormat;
             if (data.IsRemoteTransmissionRequest)
             {
-                remoteTransmit |= 0x40;
+                remoteTransmit |= RTR;
             }
             bytes.Add(remoteTransmit);
             bytes.Add(messageLength);
@@ -190,7 +190,7 @@ namespace ELBELIA.Devices
 
             bytes.AddRange(Enumerable.Repeat((byte)0, 8 - actualPayloadLength));
             bytes.AddRange(GenerateCrc(bytes));
-            bytes.Add(0x1e);
+            bytes.Add(Etx);
             return new CanOpenFrame(bytes.ToArray(), data.Sender, data.Receiver) { IsRemoteTransmissionRequest = data.IsRemoteTransmissionRequest };
         }
 
