@@ -10,10 +10,10 @@ namespace ELBELIA.Devices.Scripting
         /// <summary>
         /// Creates an instance of the device start event arguments.
         /// </summary>
-        /// <param name="cycleScriptType">Script type.</param>
-        public DeviceScriptStartingEventArgs(DeviceScriptType cycleScriptType)
+        /// <param name="deviceScriptType">Script type.</param>
+        public DeviceScriptStartingEventArgs(DeviceScriptType deviceScriptType)
         {
-            DeviceScriptType = cycleScriptType;
+            DeviceScriptType = deviceScriptType;
         }
 
         #endregion Constructors 
