@@ -212,14 +212,14 @@ namespace ELBELIA.Devices.Scripting
         /// <returns>True if the member can be found and corrrectly typed, False otherwise.</returns>
         public bool TryGetMember<T>(object pythonObject, string memberName, out T value)
         {
-            object w;
-            if (!Engine.Operations.TryGetMember(pythonObject, memberName, out w) || !(w is T || w == null && default(T) == null))
+            object member;
+            if (!Engine.Operations.TryGetMember(pythonObject, memberName, out member) || !(member is T || member == null && default(T) == null))
             {
                 value = default(T);
                 return false;
             }
 
-            value = (T)w;
+            value = (T)member;
             return true;
         }
 
