@@ -163,10 +163,10 @@ namespace ELBELIA.Devices.Scripting
         /// <summary>
         /// Loads the assembly.
         /// </summary>
-        /// <param name="assemblyName">Name of the assembly.</param>
-        public void LoadAssembly(Assembly assemblyName)
+        /// <param name="assembly">The assembly.</param>
+        public void LoadAssembly(Assembly assembly)
         {
-            Engine.Runtime.LoadAssembly(assemblyName);
+            Engine.Runtime.LoadAssembly(assembly);
         }
 
         /// <summary>
